@@ -320,7 +320,7 @@ namespace Nano3DriveV1DeviceServices.Commands
             if (deviceBrickExists)
             {
                 DeviceBrick nano3DeviceBrick = kernel.ElementsProvider.GetElement<DeviceBrick>(Nano3DeviceBrickId);
-                protocolsManager = nano3DeviceBrick.ProtocolManager;
+                protocolsManager = nano3DeviceBrick.ProtocolsManager;
             }
 
             return protocolsManager;

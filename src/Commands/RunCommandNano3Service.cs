@@ -2,7 +2,6 @@ using System;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
 using DD.SysDev.Architecture;
-using ParametersManager.Parameters;
 using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Model;
 

@@ -4,12 +4,8 @@ namespace Nano3DriveV1DeviceServices.Connect
     using System.Windows.Forms;
     using ArchitectureLayer.Architecture.Attributes;
     using ArchitectureLayer.Services;
-    using DD.Architecture;
-    using DD.HCT.Architecture;
-    using DD.PUS.ExtraData.Architecture;
     using DD.SysDev.Architecture;
     using DD.SysDev.Linker;
-    using DD.SysDev.Services.HMIAppService;
     using Nano3DriveV1DeviceServices.Common;
     using ParametersManager.Architecture;
     using ParametersManager.Valorizations;
@@ -19,8 +15,6 @@ namespace Nano3DriveV1DeviceServices.Connect
     using ParametersManager.Valorizations.Model;
     using ParametersManager.Valorizations.Parameters;
     using Ps3ParametersManager;
-    using Tools.Protocol.Pil.Exceptions;
-    using Tools.Protocol.Pil.Tsx.Data;
 
     /// <summary>
     /// Sets or clears the state that suspends the parameter synchronization.

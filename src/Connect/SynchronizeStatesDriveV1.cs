@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using ArchitectureLayer.Architecture.Attributes;
 using ArchitectureLayer.Services;
-using DD.Architecture;
-using DD.HCT.Architecture;
-using DD.PUS.ExtraData.Architecture;
 using DD.SysDev.Architecture;
 using DD.SysDev.Linker;
-using DD.SysDev.Services.HMIAppService;
 using Nano3DriveV1DeviceServices.Common;
 using ParametersManager.Architecture;
 using ParametersManager.Valorizations;
@@ -18,8 +14,6 @@ using ParametersManager.Valorizations.Groups;
 using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 using Ps3ParametersManager;
-using Tools.Protocol.Pil.Exceptions;
-using Tools.Protocol.Pil.Tsx.Data;
 
 namespace Nano3DriveV1DeviceServices.Connect
 {

@@ -13,7 +13,6 @@ using DD.DEV;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Parameters;
 using ParametersManager.ParameterData;
-using ParametersManager.ManagersParameters;
 using ParametersManager.Valorizations.Attributes.Enum;
 using System.Threading;
 

@@ -2,7 +2,7 @@ namespace Nano3DriveV1DeviceServices.DataToPrint
 {
     using System;
 
-    using DD.SysDev.Device;
+    using DD.SysDev.Architecture;
     using DD.DEV;
     
     /// <summary>

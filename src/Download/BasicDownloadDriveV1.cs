@@ -18,15 +18,10 @@ using ParametersManager.Valorizations.Parameters;
 using ParametersManager.ParameterData;
 using DD.FM.Architecture;
 using ParametersManager.Xml;
-using DD.GUIDEV.Architecture;
 using System.Xml;
 using System.Xml.Serialization;
-using DD.GUIDEV.DeviceService;
 using Nano3DriveV1DeviceServices.Common;
-using Protocols.IOCProtocol;
 using Nano3DriveV1DeviceServices.Upload;
-using DD.FM.Architecture.Dialog;
-using Gui.Interface;
 using System.Collections;
 
 

@@ -8,21 +8,15 @@ namespace Nano3DriveV1DeviceServices.Download
     using ArchitectureLayer.Architecture.Attributes;
     using ArchitectureLayer.Services;
     using DD.FM.Architecture;
-    using DD.MTB.Model;
-    using DD.PBM.Architecture;
     using DD.SysDev.Architecture;
-    using LinkerLibrary.Linker;
     using Nano3DriveV1DeviceServices.Common;
     using Nano3DriveV1DeviceServices.Upload;
-    using GUIDevice;
     using ParametersManager.Architecture;
     using ParametersManager.Valorizations;
     using ParametersManager.Valorizations.Attributes;
     using ParametersManager.Valorizations.Parameters;
-    using ParametersManager.Valorizations.Protections;
     using Properties;
     using PrtMgr = DD.ProtMgr.Architecture;
-    using Tls;
 
     /// <summary>
     /// Drive download service

@@ -5,7 +5,6 @@ using DD.FM.Architecture;
 using DD.ProtMgr.Architecture;
 using DD.SysDev.Architecture;
 using Nano3DriveV1DeviceServices.Common;
-using Nano3DriveV1DeviceServices.Common.Library.DataParsing;
 using ParametersManager.Architecture;
 using ParametersManager.Tools;
 using ParametersManager.Valorizations.Attributes;

@@ -5,7 +5,6 @@ using DD.ProtMgr.Architecture;
 using DD.SysDev.Architecture;
 using Nano3DriveV1DeviceServices.Common;
 using Nano3DriveV1DeviceServices.Properties;
-using Nano3DriveV1DeviceServices.Tools;
 using ParametersManager.Architecture;
 using ParametersManager.Tools;
 using ParametersManager.Valorizations.Attributes;

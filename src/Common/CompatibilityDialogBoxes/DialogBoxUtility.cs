@@ -1,8 +1,6 @@
 using ArchitectureLayer.Services;
 using DD.FM.Architecture;
 using DD.SysDev.Architecture;
-using Nano.CommonDebugServices;
-using Nano3DriveV1DeviceServices.GUIExtensions;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Parameters;
