@@ -104,7 +104,7 @@ namespace Example
                 case "":
                     return "registers " + string.Join(" ", drive.Registers.OrderBy(r => r.Key).Select(r => r.Key + "=" + r.Value))
                         + Environment.NewLine + "command " + drive.LastCommand + " speed " + drive.LastSpeed + " lockId " + drive.LastLockId
-                        + Environment.NewLine + "code " + drive.Code + (drive.Locked ? " locked" : " unlocked") + " status " + drive.Status + " online " + drive.Online
+                        + Environment.NewLine + "code " + drive.Code + (drive.Locked ? " locked" : " unlocked") + " status " + drive.Status + " online " + drive.Online + " system " + (drive.SystemOpen ? "open" : "closed")
                         + Environment.NewLine + "files " + string.Join(" ", drive.Files.Select(f => f.Key.ToString("X8") + "=" + BitConverter.ToString(f.Value).Replace("-", string.Empty)));
                 case "status":
                     drive.StatusBits = (uint)Number(words[2]);
