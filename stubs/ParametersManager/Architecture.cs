@@ -158,23 +158,22 @@ namespace ParametersManager.Architecture
             ParameterModel model = current as ParameterModel;
             Configuration configuration = current as Configuration;
             Group group = current as Group;
-            IParameter parameter = current as IParameter;
+            ModelElement element = current as ModelElement;
             switch (kind)
             {
                 case "MDL":
                     return brick == null ? null : brick.GetModel(id);
                 case "CFG":
                     return model != null ? Configuration.Find(model.Configurations, id)
-                        : configuration != null ? Configuration.Find(configuration.Configurations, id) : null;
+                        : configuration != null ? Configuration.Find(configuration.Children, id) : null;
                 case "GRP":
-                    IEnumerable<Group> groups = model != null ? model.Groups : group != null ? group.Groups : null;
+                    IEnumerable<Group> groups = model != null ? model.Groups : group != null ? group.Children : null;
                     return groups == null ? null : groups.FirstOrDefault(candidate => candidate.Id == id);
                 case "PRM":
                     return configuration != null ? configuration.GetParameter(id)
-                        : group != null ? group.Parameters.FirstOrDefault(candidate => candidate.Id == id) : null;
+                        : group != null ? group.GetParameter(id) : null;
                 case "ATB":
-                    return parameter != null ? parameter.GetAttribute(id)
-                        : configuration != null ? configuration.GetAttribute(id) : null;
+                    return element == null ? null : element.GetAttribute(id);
                 default:
                     return null;
             }

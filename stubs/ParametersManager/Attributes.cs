@@ -434,65 +434,6 @@ namespace ParametersManager.Valorizations.Attributes
     }
 
     /// <summary>
-    /// An attribute holding a signed 32-bit integer.
-    /// </summary>
-    public class Int32Attribute : Attribute
-    {
-        #region Fields
-
-        /// <summary>
-        /// The value.
-        /// </summary>
-        private int value;
-
-        #endregion
-
-        #region Constructors
-
-        /// <summary>
-        /// Initializes a new instance of the <see cref="Int32Attribute"/> class, 0.
-        /// </summary>
-        /// <param name="id">The id of the attribute.</param>
-        public Int32Attribute(string id)
-            : base(id)
-        {
-        }
-
-        #endregion
-
-        #region Methods
-
-        /// <summary>
-        /// Gets the integer.
-        /// </summary>
-        /// <returns>The boxed int.</returns>
-        public override object AsObject()
-        {
-            return this.value;
-        }
-
-        /// <summary>
-        /// Gets the bytes of the integer.
-        /// </summary>
-        /// <returns>The bytes.</returns>
-        public override byte[] AsBytes()
-        {
-            return BitConverter.GetBytes(this.value);
-        }
-
-        /// <summary>
-        /// Stores a value, wrapped to 32 bits.
-        /// </summary>
-        /// <param name="value">The value.</param>
-        protected override void Assign(object value)
-        {
-            this.value = unchecked((int)Attribute.ToInteger(value));
-        }
-
-        #endregion
-    }
-
-    /// <summary>
     /// An attribute holding an unsigned 32-bit integer.
     /// </summary>
     public class UInt32Attribute : Attribute

@@ -36,9 +36,9 @@ namespace ParametersManager.Valorizations.Groups
     }
 
     /// <summary>
-    /// A group read from a model file.
+    /// A group read from a model file (its children are its sub-groups).
     /// </summary>
-    internal sealed class Group : IGroup
+    internal sealed class Group : ParameterHolder<Group>, IGroup
     {
         #region Constructors
 
@@ -48,67 +48,13 @@ namespace ParametersManager.Valorizations.Groups
         /// <param name="id">The id of the group.</param>
         /// <param name="path">The path of the group inside its brick.</param>
         public Group(string id, string path)
+            : base(id, path)
         {
-            this.Id = id;
-            this.Path = path;
         }
-
-        #endregion
-
-        #region Properties
-
-        /// <summary>
-        /// Gets the id of the group.
-        /// </summary>
-        public string Id { get; }
-
-        /// <summary>
-        /// Gets the path of the group inside its brick.
-        /// </summary>
-        public string Path { get; }
-
-        /// <summary>
-        /// Gets the parameters, as declared.
-        /// </summary>
-        public IList<IParameter> Parameters { get; } = new List<IParameter>();
-
-        /// <summary>
-        /// Gets the sub-groups, as declared.
-        /// </summary>
-        public IList<Group> Groups { get; } = new List<Group>();
 
         #endregion
 
         #region Methods
-
-        /// <summary>
-        /// Finds a group among some groups and their descendants (depth first, first match).
-        /// </summary>
-        /// <param name="groups">The groups to search.</param>
-        /// <param name="id">The id of the group.</param>
-        /// <returns>The group, or null.</returns>
-        public static Group Find(IEnumerable<Group> groups, string id)
-        {
-            foreach (Group group in groups)
-            {
-                Group found = group.Id == id ? group : Group.Find(group.Groups, id);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-
-            return null;
-        }
-
-        /// <summary>
-        /// Gets the parameters of the group, in the order declared.
-        /// </summary>
-        /// <returns>A read-only view of the parameters.</returns>
-        public IList<IParameter> GetParameters()
-        {
-            return new List<IParameter>(this.Parameters).AsReadOnly();
-        }
 
         /// <summary>
         /// Gets the direct sub-groups, in the order declared.
@@ -116,7 +62,7 @@ namespace ParametersManager.Valorizations.Groups
         /// <returns>The sub-groups.</returns>
         public IList<IGroup> GetGroups()
         {
-            return new List<IGroup>(this.Groups).AsReadOnly();
+            return new List<IGroup>(this.Children).AsReadOnly();
         }
 
         #endregion

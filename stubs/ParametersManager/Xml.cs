@@ -100,7 +100,7 @@ namespace ParametersManager.Xml
                         configuration.Parameters.Add(ModelReader.ReadParameter(child, configuration.Path));
                         break;
                     case "Configuration":
-                        configuration.Configurations.Add(ModelReader.ReadConfiguration(child, configuration.Path));
+                        configuration.Children.Add(ModelReader.ReadConfiguration(child, configuration.Path));
                         break;
                     default:
                         throw new FormatException("Unexpected element " + child.Name + " in the configuration " + configuration.Path + ".");
@@ -133,7 +133,7 @@ namespace ParametersManager.Xml
                         references.Add(new KeyValuePair<Group, XmlElement>(group, child));
                         break;
                     case "Group":
-                        group.Groups.Add(ModelReader.ReadGroup(child, group.Path, references));
+                        group.Children.Add(ModelReader.ReadGroup(child, group.Path, references));
                         break;
                     default:
                         throw new FormatException("Unexpected element " + child.Name + " in the group " + group.Path + ".");
@@ -160,7 +160,7 @@ namespace ParametersManager.Xml
                     throw new FormatException("Unexpected element " + child.Name + " in the parameter " + parameter.Path + ".");
                 }
 
-                parameter.AddAttribute(ModelReader.ReadAttribute(child));
+                parameter.Attributes.Add(ModelReader.ReadAttribute(child));
             }
 
             return parameter;
@@ -188,9 +188,6 @@ namespace ParametersManager.Xml
                     break;
                 case "UInt16":
                     attribute = new UInt16Attribute(id);
-                    break;
-                case "Int32":
-                    attribute = new Int32Attribute(id);
                     break;
                 case "UInt32":
                     attribute = new UInt32Attribute(id);
