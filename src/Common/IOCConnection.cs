@@ -21,16 +21,6 @@ namespace Nano3DriveV1DeviceServices.Common
         private const int _SuccessIndex = 0;
 
         /// <summary>
-        /// The device the exchanges go to.
-        /// </summary>
-        private readonly IDeviceBrick device;
-
-        /// <summary>
-        /// The link to the device.
-        /// </summary>
-        private readonly IProtocolsManagerPort protocolsManager;
-
-        /// <summary>
         /// The outcome of the last operation.
         /// </summary>
         private object[] operationResult;
@@ -44,8 +34,6 @@ namespace Nano3DriveV1DeviceServices.Common
         /// <param name="protocolsManager">The link to the device.</param>
         public IOCConnection(IDeviceBrick device, IProtocolsManagerPort protocolsManager)
         {
-            this.device = device;
-            this.protocolsManager = protocolsManager;
             this.DestinationAddress = _DefaultDestinationAddress;
             this.Reset();
         }
