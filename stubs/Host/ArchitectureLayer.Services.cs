@@ -83,7 +83,6 @@ namespace ArchitectureLayer.Services
         protected SynchronousService(string id, IServiceOwner owner)
         {
             this.Id = id;
-            this.Owner = owner;
             this.kernel = owner.Kernel;
         }
 
@@ -95,11 +94,6 @@ namespace ArchitectureLayer.Services
         /// Gets the id of the service.
         /// </summary>
         public string Id { get; }
-
-        /// <summary>
-        /// Gets the owner of the service.
-        /// </summary>
-        public IServiceOwner Owner { get; }
 
         #endregion
 
