@@ -10,18 +10,23 @@ namespace Nano3DriveV1DeviceServices.Tests
     public class DisconnectTests
     {
         /// <summary>
-        /// The disconnect clears the forcing and the motor states, ends at status 0 and closes the link.
+        /// The disconnect relocks the sub-device that offers the relock, clears the forcing and the motor states,
+        /// ends at status 0 and closes the link.
         /// </summary>
         [Fact]
         public void AfterConnectedModeClearsTheStatesAndClosesTheLink()
         {
             Host host = new Host();
+            RecordingService relock = new RecordingService("Nano3ProtectionRelock", host.Device, null);
+            host.Device.AddSynchronousService(relock);
             host.Link.Connect();
             host.Environment("CFG#ATVCommandState|PRM#State_LocalForcingActive|ATB#command.state").Set("True");
             host.Environment("CFG#DeviceStates|PRM#MotorRunning|ATB#value").Set("True");
             host.Environment("CFG#DeviceStates|PRM#CurrentInjection|ATB#value").Set("True");
 
             Assert.Empty(host.Run("AfterConnectedMode"));
+
+            Assert.Equal(1, relock.Calls);
 
             Assert.False(host.Environment("CFG#ATVCommandState|PRM#State_LocalForcingActive|ATB#command.state").AsBoolean());
             Assert.False(host.Environment("CFG#DeviceStates|PRM#MotorRunning|ATB#value").AsBoolean());

@@ -105,7 +105,7 @@ namespace Nano3DriveV1DeviceServices.Tests
         }
 
         /// <summary>
-        /// Reverse is allowed when RRS is assigned and RIN is not 1.
+        /// Reverse is allowed when RRS is assigned and RIN is not 1, and cleared once RRS is unassigned.
         /// </summary>
         [Theory]
         [InlineData("0", "0", false)]
@@ -120,6 +120,9 @@ namespace Nano3DriveV1DeviceServices.Tests
             host.Run("StatesSynchro");
 
             Assert.Equal(expected, host.Environment("CFG#CommandStates|PRM#Command.ReverseAllowed|ATB#command.state").AsBoolean());
+            host.Drive("CFG#RAM|PRM#RRS|ATB#Value").Set("0");
+            host.Run("StatesSynchro");
+            Assert.False(host.Environment("CFG#CommandStates|PRM#Command.ReverseAllowed|ATB#command.state").AsBoolean());
         }
 
         /// <summary>

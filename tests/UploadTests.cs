@@ -1,6 +1,10 @@
 namespace Nano3DriveV1DeviceServices.Tests
 {
+    using System.Linq;
+    using DD.SysDev.Architecture;
     using Example;
+    using GUILibraryInterfaces.DialogBox;
+    using Nano3DriveV1DeviceServices.Properties;
     using ParametersManager.Valorizations.Model;
     using Ps3ParametersManager;
     using Xunit;
@@ -71,6 +75,34 @@ namespace Nano3DriveV1DeviceServices.Tests
             Assert.Equal(new[] { "TransferInterruptionDangerScreen" }, host.Dialogs());
             Assert.False(host.Drive.SystemOpen);
             Assert.True(((Ps3ParametersManagerBrick)host.Device.ParametersManager).ConsistencyEnabled);
+        }
+
+        /// <summary>
+        /// Every sub-device is unlocked after the drive; a drive left locked stops the upload and its
+        /// sub-devices are not asked.
+        /// </summary>
+        [Theory]
+        [InlineData("UploadDevice")]
+        [InlineData("UploadBasicDevice")]
+        public void UnlockReachesEverySubDeviceAndKeepsTheFailure(string serviceId)
+        {
+            Host host = new Host();
+            RecordingService[] unlocks = new RecordingService[2];
+            for (int index = 0; index < unlocks.Length; index++)
+            {
+                DeviceBrick subDevice = new DeviceBrick(host.Device.Id + ".Sub" + index, host.Kernel, host.Device);
+                unlocks[index] = new RecordingService("Nano3ProtectionUnlock", subDevice, new object[] { true });
+                subDevice.AddSynchronousService(unlocks[index]);
+            }
+
+            Assert.Equal(new object[] { true, null }, host.Run(serviceId));
+            Assert.Equal(new[] { 1, 1 }, unlocks.Select(unlock => unlock.Calls));
+
+            host.Drive.SetCode(1234);
+            host.Functions.QueueAnswer(DialogBoxResult.Cancel, null);
+            Assert.Null(host.Run(serviceId));
+            Assert.Contains(Resources.ERROR_CANNOT_UNLOCK, host.Errors());
+            Assert.Equal(new[] { 1, 1 }, unlocks.Select(unlock => unlock.Calls));
         }
     }
 }

@@ -19,7 +19,8 @@ namespace Nano3DriveV1DeviceServices.Tests
         private const string Synchronized = "CFG#ApplicativeStates|PRM#Synchronized|ATB#value";
 
         /// <summary>
-        /// Synchronized, the value reaches the drive's register and is saved to EEPROM.
+        /// Synchronized, the value reaches the drive's register and is saved to EEPROM; once no longer
+        /// synchronized, the next write answers a failure.
         /// </summary>
         [Fact]
         public void WriteSendsTheValueAndSavesIt()
@@ -33,6 +34,8 @@ namespace Nano3DriveV1DeviceServices.Tests
 
             Assert.Equal(77, host.Drive.ReadRegister(120));
             Assert.Equal(2, host.Drive.ReadRegister(104));
+            host.Environment(Synchronized).Set("NO");
+            Assert.Equal(new object[] { false, null }, host.Run("WriteSynchronizedParameter", this.Parameter(host, "CFG#RAM|PRM#ACC")));
         }
 
         /// <summary>

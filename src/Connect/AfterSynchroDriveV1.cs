@@ -86,7 +86,7 @@ namespace Nano3DriveV1DeviceServices.Connect
             object[] result = this.protocolsManager.Disconnect();
 
             // Changemodelvalue of command_running
-            IDeviceBrick mainNano3Device = this.kernel.ElementsProvider.GetElement<DeviceBrick>("ATV12#SystemDeviceModule#SystemDeviceModule.DD.SystemDevice");
+            IDeviceBrick mainNano3Device = this.kernel.ElementsProvider.GetElement<DeviceBrick>(this.kernel.DomainId + "#SystemDeviceModule#SystemDeviceModule.DD.SystemDevice");
             // These locals are reused for each motor flag in turn, so each GetAttribute call
             // replaces the previous attribute.
             IAttribute attributeCommand;
@@ -145,9 +145,7 @@ namespace Nano3DriveV1DeviceServices.Connect
             // visits every sub-device, so the whole device tree is covered.
             if (device.SynchronousServiceExists("Nano3ProtectionRelock"))
             {
-                // This call goes to the service's own device, not to the device passed in. At each
-                // level of the recursion the relock therefore runs on the owning device.
-                this.currentDevice.ExecuteSynchronousDeviceService("Nano3ProtectionRelock", null);
+                device.ExecuteSynchronousDeviceService("Nano3ProtectionRelock", null);
             }
 
             foreach (var subDevice in device.SubDevices)

@@ -605,11 +605,15 @@ bool IsLIActive(string parameter)
                     RIN_VALUE,
                     kernel);
 
-            // Reverse is only ever set to allowed here, never cleared, when RRS is assigned and
-            // RIN is not 1. Both values must be boxed shorts.
+            // Reverse is allowed while RRS is assigned and RIN is not 1, and cleared otherwise.
+            // Both values must be boxed shorts.
             if ((short)rrs.AsObject() != 0 && (short)rin.AsObject() != 1)
             {
                 reverseAllowed.ChangeFrom(this, true);
+            }
+            else
+            {
+                reverseAllowed.ChangeFrom(this, false);
             }
             //--------------------------------------------------------------------------//
             return returnValue;

@@ -92,11 +92,14 @@ namespace Nano3DriveV1DeviceServices.Connect
                                                                        this.addresses);
                     if (retArgs != null)
                     {
+                        // A reply of another shape or with a cleared success flag reads nothing.
+                        result = RefreshResult.NeedReConnect;
                         if (retArgs.Length == 2)
                         {
                             bool ret = (bool)retArgs[0];
                             if (ret)
                             {
+                                result = RefreshResult.Success;
                                 var parametersReadResult = (object[])retArgs[1];
                                 for (int i = 0; i < parametersReadResult.Length; i++)
                                 {

@@ -127,15 +127,17 @@ namespace Nano3DriveV1DeviceServices.Connect
                                                                ACTION_ID,
                                                                this.addresses);
 
-            // A null reply counts as a timeout. A reply that is malformed or failed still returns
-            // Success, leaving the old raw values in place.
+            // A null reply counts as a timeout. A reply that is malformed or failed reads nothing
+            // and asks for a new connection, leaving the old raw values in place.
             if (retArgs != null)
             {
+                result = RefreshResult.NeedReConnect;
                 if (retArgs.Length == 2)
                 {
                     bool ret = ((bool)retArgs[0]);
                     if (ret)
                     {
+                        result = RefreshResult.Success;
                         var parametersReadResult = (object[])retArgs[1];
                         for (int i = 0; i < parametersReadResult.Length; i++)
                         {

@@ -118,7 +118,7 @@ namespace Nano3DriveV1DeviceServices.Connect
         /// </summary>
         /// <param name="arguments" >
         /// 1st item : parameter to download.
-        /// The call to DoExecute raises an exception if the argument is not a parameter
+        /// The call to DoExecute answers a failure if the argument is not a parameter
         /// </param>
         /// <returns>true if the write is a success</returns>
         protected override object[] DoExecute(params object[] arguments)
@@ -129,19 +129,18 @@ namespace Nano3DriveV1DeviceServices.Connect
             {
                 try
                 {
+                    // Reset runs before anything else so the returned OperationResult only
+                    // reflects this call.
+                    iocConnection.Reset();
                     // The synchronized flag is read from the system device's extra data; any value
-                    // other than "YES" skips the write and returns whatever OperationResult holds
-                    // after earlier calls.
+                    // other than "YES" skips the write and returns the failure left by Reset.
                     EnumAttribute<uint> SynchronizationState = (EnumAttribute<uint>)((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value");
                     // we can't write parameters if we are synchronizing
                     if (SynchronizationState.AsString() == "YES")
                     {
-                        // Reset runs before the write so the returned OperationResult only
-                        // reflects this call.
-                        iocConnection.Reset();
                         // A non-parameter argument gives null here, and the next line then throws;
-                        // the empty catch swallows that, so callers see OperationResult rather
-                        // than an exception.
+                        // the empty catch swallows that, so callers see the failure left by Reset
+                        // rather than an exception.
                         IParameter parameterToDownload = arguments[0] as IParameter;
                         UInt16Attribute ioc = parameterToDownload.GetAttribute(IOC_ADDRESS_ATTRIBUTE) as UInt16Attribute;
                         if (ioc != null)

@@ -231,7 +231,7 @@ namespace Nano3DriveV1DeviceServices.Download
                 // re-apply protection. Index 1 is read only after checking the length, and it must
                 // be a boxed ushort.
                 object[] offlineResult = nanoProtectiOfflineManager.ReverseDeviceProtection();
-                if (offlineResult.Length > 0 && offlineResult[1] != null)
+                if (offlineResult.Length > 1 && offlineResult[1] != null)
                 {
                     if ((bool)operationResult[0])
                     {
@@ -332,8 +332,8 @@ namespace Nano3DriveV1DeviceServices.Download
         {
             ushort[] ret = null;
 
-            // A separate connection is opened for this read; it is closed in finally only when the
-            // read reply was well formed.
+            // A separate connection is opened for this read; it is closed in finally when the read
+            // reply was well formed, else right after the read.
             object[] connect = protocolsManager.Connect();
 
             if (connect != null && connect.Length > 0 && (bool)connect[0])
@@ -358,6 +358,10 @@ namespace Nano3DriveV1DeviceServices.Download
                     {
                         protocolsManager.Disconnect();
                     }
+                }
+                else
+                {
+                    protocolsManager.Disconnect();
                 }
 
                 if (ret == null)

@@ -306,9 +306,9 @@ namespace Nano3DriveV1DeviceServices.Download
                 object[] protectionResult =
                     this.nanoProtectiOfflineManager.ReverseDeviceProtection();
                 // ReverseDeviceProtection must yield at least two elements here: index 1 holds a
-                // ushort protection value and index 0 a success flag; an empty result skips this
+                // ushort protection value and index 0 a success flag; a shorter result skips this
                 // block entirely.
-                if (protectionResult.Length > 0 && protectionResult[1] != null)
+                if (protectionResult.Length > 1 && protectionResult[1] != null)
                 {
                     // Protection is re-applied only when the transfer itself succeeded; a failed
                     // transfer leaves nanoprotSuccess false, so result[0] stays false below.
@@ -469,8 +469,7 @@ namespace Nano3DriveV1DeviceServices.Download
         {
             ushort[] values = null;
 
-            // Opens its own connection, and only disconnects when the reply had the expected
-            // shape; other replies leave the connection open.
+            // Opens its own connection, and disconnects whatever the shape of the reply.
             object[] retVal = protocolsManager.Connect();
             if (retVal != null && retVal.Length > 0 && (bool)retVal[0])
             {
@@ -497,6 +496,10 @@ namespace Nano3DriveV1DeviceServices.Download
                     {
                         protocolsManager.Disconnect();
                     }
+                }
+                else
+                {
+                    protocolsManager.Disconnect();
                 }
 
                 // ByteToShort returns null for empty or odd-length input, so this also covers

@@ -130,13 +130,13 @@ namespace Nano3Protection
                             }
 
                         }
-                    }
 
-                    // Pushes the last value read from the device into the RAM COD parameter, even
-                    // when the user cancelled.
-                    Int16MixedAttribute codParameter = (Int16MixedAttribute)parameterManager.GetAttribute(_CODPath);
-                    codParameter.ChangeFrom(this, readPassword);
-                    codParameter.ChangeFrom(this, readPassword);
+                        // Pushes the last value read from the device into the RAM COD parameter,
+                        // even when the user cancelled.
+                        Int16MixedAttribute codParameter = (Int16MixedAttribute)parameterManager.GetAttribute(_CODPath);
+                        codParameter.ChangeFrom(this, readPassword);
+                        codParameter.ChangeFrom(this, readPassword);
+                    }
                 }
                 else
                 {

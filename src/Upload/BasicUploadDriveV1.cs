@@ -315,7 +315,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// <summary>
         /// Returns null when the connection fails. It returns a one-element array when the read
         /// fails or its payload cannot be converted, and the converted words otherwise. Disconnect
-        /// runs only when the read call itself reports success.
+        /// runs after every read.
         /// </summary>
         private ushort[] GetUShortValues(byte address)
         {
@@ -349,6 +349,14 @@ namespace Nano3DriveV1DeviceServices.Upload
                                 this.protocolsManager.Disconnect();
                             }
                         }
+                        else
+                        {
+                            this.protocolsManager.Disconnect();
+                        }
+                    }
+                    else
+                    {
+                        this.protocolsManager.Disconnect();
                     }
 
                     if (result == null)
@@ -530,10 +538,8 @@ namespace Nano3DriveV1DeviceServices.Upload
 
                         this.Disconnect();
 
-                        if (retReadUserTypeArgs != null && retReadUserTypeArgs.Length > 0)
+                        if (retReadUserTypeArgs != null && retReadUserTypeArgs.Length > 1)
                         {
-                            // This indexes [1] after checking only Length > 0, so a one-element
-                            // reply throws here.
                             if (retReadUserTypeArgs[1].GetType() == typeof(byte[]))
                             {
                                 var outArgs = (byte[])retReadUserTypeArgs[1];
@@ -628,12 +634,16 @@ namespace Nano3DriveV1DeviceServices.Upload
                 var val = (object[])device.ExecuteSynchronousDeviceService("Nano3ProtectionUnlock", null);
                 retValue = val;
             }
-            // Recurses into the first sub-device only. Its result replaces the parent's result, so
-            // a parent failure is hidden when a sub-device exists.
+            // Recurses into each sub-device while every unlock so far succeeded, so the first
+            // failure is the result.
             foreach (var subDevice in device.SubDevices.Values)
             {
+                if (retValue == null || retValue.Length == 0 || !(bool)retValue[0])
+                {
+                    break;
+                }
+
                 retValue = this.ProtectionUnlock(subDevice);
-                break;
             }
 
             return retValue;
@@ -735,62 +745,66 @@ namespace Nano3DriveV1DeviceServices.Upload
                 preWatch.Start();
                 // Consistency stays disabled while the files are written one by one. It is
                 // re-enabled and the system closed after the loop, even when the loop breaks
-                // early. An exception thrown before that point skips both.
+                // early or throws.
                 pm.DisableConsistency();
                 preWatch.Stop();
-                this.PreUpload();
-
-                uint fileCount = 1;             // File number
-                uint fileMaxNumber = (uint)fileIds.Count;
-                // The progress bar starts at zero for a list of known size. It advances once for
-                // each file stored, so a failed file is never counted.
-                if (fileMaxNumber > 0)
+                try
                 {
-                    this.NotifyProgress(oIDialogTitle, fileMaxNumber, 0);
-                }
+                    this.PreUpload();
 
-                foreach (FileId fileId in fileIds)
-                {
-                    string fileIdStr = fileId.ToString();
-                    // A file missing from the "V1" model aborts the whole upload instead of being
-                    // skipped.
-                    if(deviceModel.FileExists(fileIdStr, "V1"))
+                    uint fileCount = 1;             // File number
+                    uint fileMaxNumber = (uint)fileIds.Count;
+                    // The progress bar starts at zero for a list of known size. It advances once for
+                    // each file stored, so a failed file is never counted.
+                    if (fileMaxNumber > 0)
                     {
+                        this.NotifyProgress(oIDialogTitle, fileMaxNumber, 0);
+                    }
+
+                    foreach (FileId fileId in fileIds)
+                    {
+                        string fileIdStr = fileId.ToString();
+                        // A file missing from the "V1" model aborts the whole upload instead of being
+                        // skipped.
+                        if(deviceModel.FileExists(fileIdStr, "V1"))
                         {
-                            Stopwatch uploadFileWatch = new Stopwatch();
-                            uploadFileWatch.Start();
-
-                            var fileBuffer = this.UploadFile(deviceAddress, fileId, ACTION_ID);
-                            uploadFileWatch.Stop();
-                            if (fileBuffer != null)
                             {
-                                Stopwatch readFileWatch = new Stopwatch();
-                                readFileWatch.Start();
+                                Stopwatch uploadFileWatch = new Stopwatch();
+                                uploadFileWatch.Start();
 
-                                bool setResult = deviceModel.SetFileContent(fileIdStr, "V1", fileBuffer);
-                                readFileWatch.Stop();
-                                if (!setResult)
+                                var fileBuffer = this.UploadFile(deviceAddress, fileId, ACTION_ID);
+                                uploadFileWatch.Stop();
+                                if (fileBuffer != null)
+                                {
+                                    Stopwatch readFileWatch = new Stopwatch();
+                                    readFileWatch.Start();
+
+                                    bool setResult = deviceModel.SetFileContent(fileIdStr, "V1", fileBuffer);
+                                    readFileWatch.Stop();
+                                    if (!setResult)
+                                    {
+                                        result = false;
+                                        break;
+                                    }
+                                }
+                                else
                                 {
                                     result = false;
                                     break;
                                 }
                             }
-                            else
-                            {
-                                result = false;
-                                break;
-                            }
                         }
-                    }
-                    else
-                    {
-                        result = false;
-                        break;
-                    }
-                    this.NotifyProgress(oIDialogTitle, fileMaxNumber, fileCount);
+                        else
+                        {
+                            result = false;
+                            break;
+                        }
+                        this.NotifyProgress(oIDialogTitle, fileMaxNumber, fileCount);
 
-                    fileCount++;
+                        fileCount++;
+                    }
                 }
+                finally
                 {
                     Stopwatch postWatch1 = new Stopwatch();
                     postWatch1.Start();

@@ -242,8 +242,8 @@ namespace Nano3DriveV1DeviceServices.Upload
             object[] connectResult = protocolsManager.Connect();
 
             // If the connection fails, null is returned. After a successful connect, a failed read
-            // or an undecodable reply gives a single zero word instead. Disconnect only runs when
-            // the read reply had the expected shape.
+            // or an undecodable reply gives a single zero word instead. Disconnect runs whatever
+            // the shape of the read reply.
             if (connectResult != null && connectResult.Length > 0 && ((bool)connectResult[0]))
             {
                 object[] readIdentificationObjectResult = protocolsManager.ExecuteCommunicationService(GET_OBJECT, SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID1, address, _NbObject);
@@ -264,6 +264,10 @@ namespace Nano3DriveV1DeviceServices.Upload
 
                         protocolsManager.Disconnect();
                     }
+                }
+                else
+                {
+                    protocolsManager.Disconnect();
                 }
                 if (values == null)
                 {
@@ -499,11 +503,15 @@ namespace Nano3DriveV1DeviceServices.Upload
                 result = (object[])syncServiceResult;
             }
 
-            // propagare the operation to the childrens
+            // propagare the operation to the childrens while every unlock so far succeeded
             foreach (IDeviceBrick childDevice in device.SubDevices.Values)
             {
+                if (result == null || result.Length == 0 || !(bool)result[0])
+                {
+                    break;
+                }
+
                 result = ProtectionUnlock(childDevice);
-                break;
             }
 
             return result;
@@ -583,38 +591,46 @@ namespace Nano3DriveV1DeviceServices.Upload
                 parMgr.DisableConsistency();
                 disableSw.Stop();
 
-                // The pre upload read is done for its side effect on the working parameters. Its
-                // boolean is not used here.
-                PreUpload();
-
-                uint step = 1;
-                uint nbSteps = (uint)fileIds.Count;
-                if (nbSteps > 0)
+                try
                 {
-                    NotifyProgress(notifyInfo, nbSteps, 0);
-                }
+                    // The pre upload read is done for its side effect on the working parameters. Its
+                    // boolean is not used here.
+                    PreUpload();
 
-                // The loop stops at the first file that is missing from the model, returns no
-                // content or cannot be stored, and it reports failure. Progress advances once per
-                // stored file. For example, with 4 files the steps go 0, 1, 2, 3, 4.
-                foreach (FileId fileId in fileIds)
-                {
-                    string sfileid = fileId.ToString();
-                    if (deviceModel.FileExists(sfileid, "V1"))
+                    uint step = 1;
+                    uint nbSteps = (uint)fileIds.Count;
+                    if (nbSteps > 0)
                     {
-                        var uploadSw = new Stopwatch();
-                        uploadSw.Start();
-                        byte[] fileContent = UploadFile(deviceAddress, fileId, ACTION_ID);
-                        uploadSw.Stop();
+                        NotifyProgress(notifyInfo, nbSteps, 0);
+                    }
 
-                        if (fileContent != null)
+                    // The loop stops at the first file that is missing from the model, returns no
+                    // content or cannot be stored, and it reports failure. Progress advances once per
+                    // stored file. For example, with 4 files the steps go 0, 1, 2, 3, 4.
+                    foreach (FileId fileId in fileIds)
+                    {
+                        string sfileid = fileId.ToString();
+                        if (deviceModel.FileExists(sfileid, "V1"))
                         {
-                            var saveFileSw = new Stopwatch();
-                            saveFileSw.Start();
-                            bool Ok = deviceModel.SetFileContent(sfileid, "V1", fileContent);
-                            saveFileSw.Stop();
+                            var uploadSw = new Stopwatch();
+                            uploadSw.Start();
+                            byte[] fileContent = UploadFile(deviceAddress, fileId, ACTION_ID);
+                            uploadSw.Stop();
 
-                            if (!Ok)
+                            if (fileContent != null)
+                            {
+                                var saveFileSw = new Stopwatch();
+                                saveFileSw.Start();
+                                bool Ok = deviceModel.SetFileContent(sfileid, "V1", fileContent);
+                                saveFileSw.Stop();
+
+                                if (!Ok)
+                                {
+                                    success = false;
+                                    break;
+                                }
+                            }
+                            else
                             {
                                 success = false;
                                 break;
@@ -625,25 +641,23 @@ namespace Nano3DriveV1DeviceServices.Upload
                             success = false;
                             break;
                         }
-                    }
-                    else
-                    {
-                        success = false;
-                        break;
-                    }
 
-                    NotifyProgress(notifyInfo, nbSteps, step);
-                    step++;
+                        NotifyProgress(notifyInfo, nbSteps, step);
+                        step++;
+                    }
                 }
-                var enableSw = new Stopwatch();
-                enableSw.Start();
-                parMgr.EnableConsistency();
-                enableSw.Stop();
+                finally
+                {
+                    var enableSw = new Stopwatch();
+                    enableSw.Start();
+                    parMgr.EnableConsistency();
+                    enableSw.Stop();
 
-                enableSw.Reset();
-                enableSw.Start();
-                CloseSystem(ACTION_ID);
-                enableSw.Stop();
+                    enableSw.Reset();
+                    enableSw.Start();
+                    CloseSystem(ACTION_ID);
+                    enableSw.Stop();
+                }
             }
             else
             {
