@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Diagnostics;
 using System.IO;
 
 // Generic Device Framework
@@ -496,10 +495,7 @@ namespace Nano3DriveV1DeviceServices.Download
 
             if (fileIds != null)
             {
-                Stopwatch sw = new Stopwatch();
-                sw.Start();
                 operationResult = DownloadFilesManager(fileIds, SYSTEM_DEVICE_ADD);
-                sw.Stop();
             }
             else
             {
@@ -536,10 +532,7 @@ namespace Nano3DriveV1DeviceServices.Download
                     //ErrorMessage
                     DisplayModalDialogBox(_TransferInterruptionDangerScreenGuiId, null);
                 }
-                Stopwatch sw = new Stopwatch();
-                sw.Start();
                 CloseSystem(ACTION_ID);
-                sw.Stop();
             }
             else
             {

@@ -2,7 +2,6 @@ namespace Nano3DriveV1DeviceServices.Download
 {
     using System;
     using System.Collections.Generic;
-    using System.Diagnostics;
     using System.IO;
     using System.Text;
     using ArchitectureLayer.Architecture.Attributes;
@@ -677,11 +676,7 @@ namespace Nano3DriveV1DeviceServices.Download
 
             if (listOfFile != null)
             {
-                Stopwatch chronometer = new Stopwatch();
-                chronometer.Start();
-                // The stopwatch is measured but its elapsed time is never read.
                 result = this.DownloadFilesManager(listOfFile, 1);
-                chronometer.Stop();
             }
             else
             {
@@ -715,10 +710,7 @@ namespace Nano3DriveV1DeviceServices.Download
                             null);
                 }
 
-                Stopwatch chronometer = new Stopwatch();
-                chronometer.Start();
                 this.CloseSystem(ACTION_ID);
-                chronometer.Stop();
             }
             else
             {

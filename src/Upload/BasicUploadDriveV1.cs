@@ -13,8 +13,6 @@ using ParametersManager.Valorizations.Parameters;
 
 namespace Nano3DriveV1DeviceServices.Upload
 {
-    using System.Diagnostics;
-
     ///<summary>
     /// Basic Upload Service Drive V1
     ///</summary>
@@ -195,9 +193,6 @@ namespace Nano3DriveV1DeviceServices.Upload
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            Stopwatch watch = new Stopwatch();
-            watch.Start();
-
             // The default result is { false, null }. It is returned unchanged when the
             // downgraded-download-only branch only reports an error.
             object[] resultArguments = new object[] { false, null };
@@ -278,7 +273,6 @@ namespace Nano3DriveV1DeviceServices.Upload
                 this.settingsPanelStatusLabelAttribute.ChangeFromString(this, timeStamp.ToLongTimeString());
             }
 
-            watch.Stop();
             return resultArguments;
         }
 
@@ -481,8 +475,6 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// <returns>object array</returns>
         private object[] LaunchUpload(object[] arguments, ParametersManagerBrick envPm)
         {
-            Stopwatch watch = new Stopwatch();
-            watch.Start();
             object[] retArgs = null;
             ushort drvState = 0;
             // The IOC connection is reset both before and after the transfer, so no state carries
@@ -547,9 +539,6 @@ namespace Nano3DriveV1DeviceServices.Upload
                             }
                         }
 
-                        var copierWatch = new Stopwatch();
-                        copierWatch.Start();
-
                         // Resets the copier so the attribute mappings from an earlier upload do
                         // not add up.
                         this.modelCopier.Reset();
@@ -578,8 +567,6 @@ namespace Nano3DriveV1DeviceServices.Upload
                                 this.modelCopier.CopyConfiguration(source, dest);
                             }
                         }
-
-                        copierWatch.Stop();
                     }
                     else
                     {
@@ -596,7 +583,6 @@ namespace Nano3DriveV1DeviceServices.Upload
             }
 
             this.iocConnection.Reset();
-            watch.Stop();
             return retArgs;
         }
 
@@ -676,9 +662,6 @@ namespace Nano3DriveV1DeviceServices.Upload
         {
             bool result = false;
 
-            Stopwatch globalTime = new Stopwatch();
-            globalTime.Start();
-
             // Read file list
             System.Collections.Generic.IList<FileId> fileList = null;
             // A null list means the device could not list its files. Nothing is uploaded, and a
@@ -702,8 +685,6 @@ namespace Nano3DriveV1DeviceServices.Upload
 
                 kernel.ServicesManager.NotifyError(ArchitectureLayer.Services.ErrorLevel.Warning, Properties.Resources.ERROR_UPLOAD_NOT_STARTED);
             }
-
-            globalTime.Stop();
 
             return result;
         }
@@ -741,13 +722,10 @@ namespace Nano3DriveV1DeviceServices.Upload
             if (null != openSystem)
             {
                 var pm = ((DD.SysDev.Architecture.DeviceBrick)this.deviceToUpload).ParametersManager as Ps3ParametersManager.IPs3ParametersManagerPort;
-                Stopwatch preWatch = new Stopwatch();
-                preWatch.Start();
                 // Consistency stays disabled while the files are written one by one. It is
                 // re-enabled and the system closed after the loop, even when the loop breaks
                 // early or throws.
                 pm.DisableConsistency();
-                preWatch.Stop();
                 try
                 {
                     this.PreUpload();
@@ -769,18 +747,10 @@ namespace Nano3DriveV1DeviceServices.Upload
                         if(deviceModel.FileExists(fileIdStr, "V1"))
                         {
                             {
-                                Stopwatch uploadFileWatch = new Stopwatch();
-                                uploadFileWatch.Start();
-
                                 var fileBuffer = this.UploadFile(deviceAddress, fileId, ACTION_ID);
-                                uploadFileWatch.Stop();
                                 if (fileBuffer != null)
                                 {
-                                    Stopwatch readFileWatch = new Stopwatch();
-                                    readFileWatch.Start();
-
                                     bool setResult = deviceModel.SetFileContent(fileIdStr, "V1", fileBuffer);
-                                    readFileWatch.Stop();
                                     if (!setResult)
                                     {
                                         result = false;
@@ -806,15 +776,9 @@ namespace Nano3DriveV1DeviceServices.Upload
                 }
                 finally
                 {
-                    Stopwatch postWatch1 = new Stopwatch();
-                    postWatch1.Start();
                     pm.EnableConsistency();
-                    postWatch1.Stop();
 
-                    postWatch1.Reset();
-                    postWatch1.Start();
                     this.CloseSystem(ACTION_ID);
-                    postWatch1.Stop();
                 }
             }
             else

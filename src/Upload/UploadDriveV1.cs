@@ -12,7 +12,6 @@ using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Parameters;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Text;
 
 namespace Nano3DriveV1DeviceServices.Upload
@@ -145,8 +144,6 @@ namespace Nano3DriveV1DeviceServices.Upload
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            Stopwatch doExecuteSw = new Stopwatch();
-            doExecuteSw.Start();
             object[] result = new object[] { false, null };
 
             currentOperationLabelAttribute = (StringAttribute)systemDevice.ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL);
@@ -215,8 +212,6 @@ namespace Nano3DriveV1DeviceServices.Upload
                 DateTime currentTime = DateTime.Now;
                 settingsPanelStatusLabelAttribute.ChangeFromString(this, currentTime.ToLongTimeString());
             }
-
-            doExecuteSw.Stop();
 
             return result;
         }
@@ -361,9 +356,6 @@ namespace Nano3DriveV1DeviceServices.Upload
 
         private object[] LaunchUpload(object[] arguments, ParametersManagerBrick envPm)
         {
-            Stopwatch launchUploadSw = new Stopwatch();
-            launchUploadSw.Start();
-
             object[] result = null;
             ushort cgty = 0;
             // The connection object is reset before and after the upload, so a repeated upload
@@ -419,8 +411,6 @@ namespace Nano3DriveV1DeviceServices.Upload
                         }
 
                         // Copy Factory settings in the User Factory setting(not changed even in case of download only)
-                        Stopwatch copyFactoryUserSettingSw = new Stopwatch();
-                        copyFactoryUserSettingSw.Start();
                         // The copier keeps its attribute mapping between runs, so it is cleared
                         // before one mapping is added.
                         modelCopier.Reset();
@@ -455,8 +445,6 @@ namespace Nano3DriveV1DeviceServices.Upload
                         {
                             modelCopier.CopyConfiguration(newConfig, oldConfig);
                         }
-
-                        copyFactoryUserSettingSw.Stop();
                     }
                     else
                     {
@@ -473,7 +461,6 @@ namespace Nano3DriveV1DeviceServices.Upload
             }
 
             iocConnection.Reset();
-            launchUploadSw.Stop();
             return result;
         }
 
@@ -535,8 +522,6 @@ namespace Nano3DriveV1DeviceServices.Upload
         protected override bool TransfertDeviceConfiguration(object[] arguments)
         {
             bool upRes = false;
-            Stopwatch transfertDeviceConfigSw = new Stopwatch();
-            transfertDeviceConfigSw.Start();
             IList<FileId> fileIds = null;
             fileIds = GetListOfFiles(_DestinationAddress, ACTION_ID);
 
@@ -557,7 +542,6 @@ namespace Nano3DriveV1DeviceServices.Upload
                 kernel.ServicesManager.NotifyError(ErrorLevel.KERNEL_811_SUCCESS_LOW_POWER, Resources.ERROR_UPLOAD_NOT_STARTED);
             }
 
-            transfertDeviceConfigSw.Stop();
             return upRes;
         }
 
@@ -583,13 +567,10 @@ namespace Nano3DriveV1DeviceServices.Upload
             {
                 var parMgr = ((DeviceBrick)deviceToUpload).ParametersManager as Ps3ParametersManager.IPs3ParametersManagerPort;
 
-                var disableSw = new Stopwatch();
-                disableSw.Start();
                 // Consistency checks stay off while the file contents are replaced one by one.
                 // They are turned back on before the system is closed, whether or not every file
                 // succeeded.
                 parMgr.DisableConsistency();
-                disableSw.Stop();
 
                 try
                 {
@@ -612,17 +593,11 @@ namespace Nano3DriveV1DeviceServices.Upload
                         string sfileid = fileId.ToString();
                         if (deviceModel.FileExists(sfileid, "V1"))
                         {
-                            var uploadSw = new Stopwatch();
-                            uploadSw.Start();
                             byte[] fileContent = UploadFile(deviceAddress, fileId, ACTION_ID);
-                            uploadSw.Stop();
 
                             if (fileContent != null)
                             {
-                                var saveFileSw = new Stopwatch();
-                                saveFileSw.Start();
                                 bool Ok = deviceModel.SetFileContent(sfileid, "V1", fileContent);
-                                saveFileSw.Stop();
 
                                 if (!Ok)
                                 {
@@ -648,15 +623,9 @@ namespace Nano3DriveV1DeviceServices.Upload
                 }
                 finally
                 {
-                    var enableSw = new Stopwatch();
-                    enableSw.Start();
                     parMgr.EnableConsistency();
-                    enableSw.Stop();
 
-                    enableSw.Reset();
-                    enableSw.Start();
                     CloseSystem(ACTION_ID);
-                    enableSw.Stop();
                 }
             }
             else
