@@ -189,12 +189,10 @@ bool IsLIActive(string parameter)
             if (parameter == "NST")
             {
                 LIValue = NSTValue;
-                IAttribute IL1IValue;
-                IL1IValue = ElementPath.GetAttribute(IL1I_VALUE, kernel);
-                short IL1IValueData;
+                IAttribute IL1IValue = ElementPath.GetAttribute(IL1I_VALUE, kernel);
                 // Int16.Parse throws if IL1I is not a plain decimal string, and there is no catch
                 // here.
-                IL1IValueData = Int16.Parse(IL1IValue.AsString()); //fetching IL1I
+                short IL1IValueData = Int16.Parse(IL1IValue.AsString()); //fetching IL1I
                 // Bit 0 is the last character of the padded string, so LIn reads the n-th
                 // character from the end. Example: IL1I = 5 gives "0000000000000101", so LI1 and
                 // LI3 are active and LI2 is not. A negative value yields a full 16-bit two's
@@ -237,10 +235,8 @@ bool IsLIActive(string parameter)
             if (parameter == "FST")
             {
                 LIValue = FSTValue;
-                IAttribute IL1IValue;
-                IL1IValue = ElementPath.GetAttribute(IL1I_VALUE, kernel);
-                short IL1IValueData;
-                IL1IValueData = Int16.Parse(IL1IValue.AsString()); //fetching IL1I
+                IAttribute IL1IValue = ElementPath.GetAttribute(IL1I_VALUE, kernel);
+                short IL1IValueData = Int16.Parse(IL1IValue.AsString()); //fetching IL1I
                 string binaryString = Convert.ToString(IL1IValueData, 2).PadLeft(16, '0');
                 switch (LIValue)
                 {
@@ -734,8 +730,7 @@ bool IsLIActive(string parameter)
             this.ChangeAttributeValue(FAST_STOP, status);
 
             mask <<= 1;
-            bool disableService;
-            disableService = status;
+            bool disableService = status;
 
 
             // The argument names are swapped, but the result is still etiValue & 0x1000. Despite
@@ -795,11 +790,9 @@ bool IsLIActive(string parameter)
         }
         private bool GetETAValue()
         {
-            bool result = false;
             // Tests ETA bit 2 (mask 4) of the value last read, which is 0 until the first read
             // succeeds.
-            result = this.GetBoolean(4u, (uint)this.etaValue);
-            return result;
+            return this.GetBoolean(4u, this.etaValue);
         }
 
         /// <summary>
@@ -811,9 +804,8 @@ bool IsLIActive(string parameter)
             Int32 ResultHead = inTwoBytePassword[0];
             Int32 ResultTail = inTwoBytePassword[1];
             ResultHead <<= 8;
-            Int32 Result = ResultHead + ResultTail;
 
-            return Result;
+            return ResultHead + ResultTail;
         }
         #endregion
     }

@@ -134,7 +134,7 @@ namespace Nano3DriveV1DeviceServices.Connect
                     iocConnection.Reset();
                     // The synchronized flag is read from the system device's extra data; any value
                     // other than "YES" skips the write and returns the failure left by Reset.
-                    EnumAttribute<uint> SynchronizationState = (EnumAttribute<uint>)((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value");
+                    EnumAttribute<uint> SynchronizationState = (EnumAttribute<uint>)systemDevice.ExtraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value");
                     // we can't write parameters if we are synchronizing
                     if (SynchronizationState.AsString() == "YES")
                     {
@@ -202,8 +202,7 @@ namespace Nano3DriveV1DeviceServices.Connect
         private void DownloadOneParameter(IParameter parameterToDownload, ushort iocAddress)
         {
             ParameterData parameterData = new ParameterData(iocAddress);
-            IAttribute str = parameterToDownload.GetAttribute("Value");
-            parameterData.ValueFromAttribute(str);
+            parameterData.ValueFromAttribute(parameterToDownload.GetAttribute("Value"));
             WriteParameter(parameterData);
         }
 

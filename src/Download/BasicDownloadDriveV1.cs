@@ -145,7 +145,7 @@ namespace Nano3DriveV1DeviceServices.Download
         {
             // The cast with as yields null if the status bar attribute is missing, and the next
             // call would then throw; the attribute must exist in the system's extra data.
-            currentOperationLabelAttribute = ((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
+            currentOperationLabelAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
             currentOperationLabelAttribute.ChangeFromString(this, Properties.Resources.DownloadingParameters);
 
             return base.BeforeExecute();
@@ -157,7 +157,7 @@ namespace Nano3DriveV1DeviceServices.Download
         public override void EndExecute()
         {
             // reset DTM status bar
-            currentOperationLabelAttribute = ((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
+            currentOperationLabelAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
             currentOperationLabelAttribute.ChangeFromString(this, string.Empty);
 
             base.EndExecute();
@@ -186,11 +186,11 @@ namespace Nano3DriveV1DeviceServices.Download
             object[] operationResult = new object[] { false, null };
             bool serviceOneIsSuccessfull = false;
 
-            currentOperationLabelAttribute = ((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
+            currentOperationLabelAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
             currentOperationLabelAttribute.ChangeFromString(this, Properties.Resources.DownloadingParameters);
-            warningLabelAttribute = ((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute(WARNINGLABEL_PATH) as StringAttribute;
+            warningLabelAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(WARNINGLABEL_PATH) as StringAttribute;
             warningLabelAttribute.ChangeFromString(this, Properties.Resources.Upload_Warning);
-            progressBarValueAttribute = ((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute(PROGRESSBARVALUE_PATH) as Int16Attribute;
+            progressBarValueAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(PROGRESSBARVALUE_PATH) as Int16Attribute;
 
             // Reset before connecting so results of an earlier run are not mixed into this one.
             iocConnection.Reset();
@@ -216,7 +216,7 @@ namespace Nano3DriveV1DeviceServices.Download
                             operationResult[0] = false;
                             Disconnect();
                             // reset DTM status bar
-                            currentOperationLabelAttribute = ((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
+                            currentOperationLabelAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
                             currentOperationLabelAttribute.ChangeFromString(this, string.Empty);
                             warningLabelAttribute.ChangeFromString(this, string.Empty);
                             progressBarValueAttribute.ChangeFromString(this, "0");
@@ -251,7 +251,7 @@ namespace Nano3DriveV1DeviceServices.Download
             }
 
             // reset DTM status bar
-            currentOperationLabelAttribute = ((DeviceBrick)systemDevice).ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
+            currentOperationLabelAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
             currentOperationLabelAttribute.ChangeFromString(this, string.Empty);
             warningLabelAttribute.ChangeFromString(this, string.Empty);
             progressBarValueAttribute.ChangeFromString(this, "0");
@@ -341,7 +341,7 @@ namespace Nano3DriveV1DeviceServices.Download
 
                 // The reply must be exactly a success flag plus an object array whose second item
                 // holds the raw bytes.
-                if (readIocObjResult != null && readIocObjResult.Length == 2 && (bool)readIocObjResult[0] && (Type)readIocObjResult[1].GetType() == typeof(Object[]))
+                if (readIocObjResult != null && readIocObjResult.Length == 2 && (bool)readIocObjResult[0] && readIocObjResult[1].GetType() == typeof(Object[]))
                 {
                     try
                     {
@@ -382,7 +382,7 @@ namespace Nano3DriveV1DeviceServices.Download
             byte leastSignificantByte = GetLeastSignificantByte(productVersionCoupled);
             // Only the high byte is used: its upper nibble is the version and its lower nibble the
             // subversion. For example 0x2300 gives "V2.3IEXX"; the low byte is read but not used.
-            byte firmwareVersionCoded = (byte)(((byte)(mostSignificantByte >> 4)) & 0x0F);
+            byte firmwareVersionCoded = (byte)((mostSignificantByte >> 4) & 0x0F);
             byte subversionCoded = (byte)(mostSignificantByte & 0x0F);
             version = "V" + firmwareVersionCoded.ToString("X") + "." + subversionCoded.ToString("X") + "IEXX";
             return version;
@@ -393,8 +393,7 @@ namespace Nano3DriveV1DeviceServices.Download
         ///
         public byte GetLeastSignificantByte(ushort code)
         {
-            byte temp = (byte)(code & 0xFF);
-            return temp;
+            return (byte)(code & 0xFF);
         }
         ///GetMostSignificantByte
         ///This function recovery the most significant byte
@@ -402,10 +401,7 @@ namespace Nano3DriveV1DeviceServices.Download
         ///
         public byte GetMostSignificantByte(ushort code)
         {
-            byte temp2;
-            byte temp = (byte)(code >> 8);
-            temp2 = (byte)(temp & 0xFF);
-            return temp2;
+            return (byte)(code >> 8);
         }
 
         /// <summary>
@@ -486,11 +482,10 @@ namespace Nano3DriveV1DeviceServices.Download
         protected override bool TransfertDeviceConfiguration(object[] arguments)
         {
             bool operationResult = false;
-            IList<FileId> fileIds = null;
 
             // A null file list means nothing could be found to send, so the download is reported
             // as not started.
-            fileIds = GetListOfFiles( SYSTEM_DEVICE_ADD, ACTION_ID);
+            IList<FileId> fileIds = GetListOfFiles( SYSTEM_DEVICE_ADD, ACTION_ID);
 
 
             if (fileIds != null)

@@ -237,7 +237,7 @@ namespace Nano3DriveV1DeviceServices.Download
                 // mbAddress bytes are read as a 16-bit value in machine byte order and widened to
                 // UInt32; AsBytes must return at least two bytes.
                 this.CMIaddress = BitConverter.ToUInt16
-                    (((IAttribute)this.CMI_Param.GetAttribute("mbAddress"))
+                    (this.CMI_Param.GetAttribute("mbAddress")
                     .AsBytes(), 0);
             }
             bool nanoprotSuccess = false;
@@ -486,7 +486,7 @@ namespace Nano3DriveV1DeviceServices.Download
                         object[] convertedValue = (object[])res2[1];
                         values = ByteToShort((byte[])convertedValue[1]);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         // Any conversion failure yields a single zero word instead of propagating.
                         values = new ushort[] { 0 };
@@ -532,7 +532,7 @@ namespace Nano3DriveV1DeviceServices.Download
             // The high byte carries the version: its upper nibble is major and its lower nibble
             // minor, in hex. Example: 0x1A05 gives high byte 0x1A, so "V1.AIEXX"; the low byte is
             // computed but not used.
-            byte majorVersion = (byte)((byte)(mostSignificantByte >> 4) & 0x0F);
+            byte majorVersion = (byte)((mostSignificantByte >> 4) & 0x0F);
             byte minorVersion = (byte)(mostSignificantByte & 0x0F);
 
             formattedVersion = "V" + majorVersion.ToString("X")
@@ -549,8 +549,7 @@ namespace Nano3DriveV1DeviceServices.Download
         /// <returns>The least signficant byte</returns>
         public byte GetLeastSignificantByte(ushort code)
         {
-            byte value = (byte)(code & 0xFF);
-            return value;
+            return (byte)(code & 0xFF);
         }
 
         /// <summary>
@@ -560,11 +559,7 @@ namespace Nano3DriveV1DeviceServices.Download
         /// <returns>The most signficant byte</returns>
         public byte GetMostSignificantByte(ushort code)
         {
-            byte value;
-            byte tmpValue = (byte)(code >> 8);
-            // The mask is redundant after the shift to byte but keeps the result in 0..255.
-            value = (byte)(tmpValue & 0xFF);
-            return value;
+            return (byte)(code >> 8);
         }
 
         /// <summary>
@@ -669,10 +664,8 @@ namespace Nano3DriveV1DeviceServices.Download
         {
             bool result = false;
 
-            IList<FileId> listOfFile = null;
-
             // Retrieve all the files to upload
-            listOfFile = this.GetListOfFiles(1, ACTION_ID);
+            IList<FileId> listOfFile = this.GetListOfFiles(1, ACTION_ID);
 
             if (listOfFile != null)
             {
@@ -763,7 +756,7 @@ namespace Nano3DriveV1DeviceServices.Download
                         fileContent =
                             this.deviceModel.GetFileContent(fileIdName, "V1");
                     }
-                    catch (Exception exception)
+                    catch (Exception)
                     {
                         success = false;
                         break;

@@ -77,7 +77,7 @@ namespace Nano3Protection
             ParametersManager.Valorizations.Attributes.Attribute codParameterAdress = (UInt16Attribute)parameterManager.GetAttribute(_CODPathAdress);
             // The Modbus address is read once per execution and reused by every read and write; a
             // non-numeric attribute value throws before any connection is made.
-            _CODParameterAddress = UInt16.Parse(((ParametersManager.Valorizations.Attributes.Attribute)codParameterAdress).AsString());
+            _CODParameterAddress = UInt16.Parse(codParameterAdress.AsString());
 
             try
             {
@@ -179,9 +179,7 @@ namespace Nano3Protection
         private bool ReadPassword()
         {
             bool success;
-            object[] retVal = null;
-
-            retVal = systemDevice.ProtocolsManager.ExecuteCommunicationService(
+            object[] retVal = systemDevice.ProtocolsManager.ExecuteCommunicationService(
                 _ReadObjectCommunicationServiceId,
                 new object[]
                             {
@@ -293,16 +291,12 @@ namespace Nano3Protection
         /// </summary>
         public int ConvertToInt(byte[] inTwoBytePassword)
         {
-            int Msb = 0;
-            int Lsb = 0;
+            int msb = inTwoBytePassword[0];
+            int lsb = inTwoBytePassword[1];
 
-            Msb = inTwoBytePassword[0];
-            Lsb = inTwoBytePassword[1];
+            msb = msb << 8;
 
-            Msb = Msb << 8;
-
-            int retValue = Msb + (Lsb);
-            return retValue;
+            return msb + lsb;
         }
 
         /// <summary>
@@ -310,8 +304,7 @@ namespace Nano3Protection
         /// </summary>
         private byte GetLeastSignificantByte(UInt16 code)
         {
-            byte lsb = (byte)(code & 0xFF);
-            return lsb;
+            return (byte)(code & 0xFF);
         }
 
         /// <summary>
@@ -319,9 +312,7 @@ namespace Nano3Protection
         /// </summary>
         private byte GetMostSignificantByte(UInt16 code)
         {
-            byte msb = (byte)(code >> 8);
-            byte msb2 = (byte)(msb & 255);
-            return msb2;
+            return (byte)(code >> 8);
         }
 
         /// <summary>

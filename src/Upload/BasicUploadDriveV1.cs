@@ -145,7 +145,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// </summary>
         protected IDeviceBrick GetRootDevice(DeviceBrick deviceBrick)
         {
-            var result = (IDeviceBrick)deviceBrick;
+            IDeviceBrick result = deviceBrick;
             while ((result.ParentDevice != null) && (result.ParentDevice != result))
             {
                 result = result.ParentDevice;
@@ -319,8 +319,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             {
                 if ((bool)outArgs1[0])
                 {
-                    var protocols = this.protocolsManager;
-                    object[] retArgs = protocols.ExecuteCommunicationService(GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID1, address, (byte)0x01 });
+                    object[] retArgs = this.protocolsManager.ExecuteCommunicationService(GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID1, address, (byte)0x01 });
                     if (retArgs != null && retArgs.Length == 2)
                     {
                         if ((((bool)retArgs[0])) &&
@@ -391,8 +390,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// <returns>Least significant byte value</returns>
         public byte GetLeastSignificantByte(ushort code)
         {
-            byte result = (byte)(code & 0xFF);
-            return result;
+            return (byte)(code & 0xFF);
         }
 
         /// <summary>
@@ -402,10 +400,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// <returns>Most significant byte value</returns>
         public byte GetMostSignificantByte(ushort code)
         {
-            byte result;
-            byte rawlow = (byte)(code >> 8);
-            result = (byte)(rawlow & 0xFF);
-            return result;
+            return (byte)(code >> 8);
         }
 
         /// <summary>
@@ -592,12 +587,10 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// </summary>
         public int ConvertToInt(byte[] inTwoByte)
         {
-            int returnValue;
-            int v1 = inTwoByte[0];
-            int v2 = inTwoByte[1];
-            v1 = v1 << 8;
-            returnValue = v1 + v2;
-            return returnValue;
+            int highByte = inTwoByte[0];
+            int lowByte = inTwoByte[1];
+            highByte = highByte << 8;
+            return highByte + lowByte;
         }
 
         ///<summary>
@@ -617,8 +610,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             object[] retValue = new object[1] { true };
             if (device.SynchronousServiceExists("Nano3ProtectionUnlock"))
             {
-                var val = (object[])device.ExecuteSynchronousDeviceService("Nano3ProtectionUnlock", null);
-                retValue = val;
+                retValue = (object[])device.ExecuteSynchronousDeviceService("Nano3ProtectionUnlock", null);
             }
             // Recurses into each sub-device while every unlock so far succeeded, so the first
             // failure is the result.
@@ -663,10 +655,9 @@ namespace Nano3DriveV1DeviceServices.Upload
             bool result = false;
 
             // Read file list
-            System.Collections.Generic.IList<FileId> fileList = null;
             // A null list means the device could not list its files. Nothing is uploaded, and a
             // warning is raised.
-            fileList = GetListOfFiles(_DestinationAddress, ACTION_ID);
+            System.Collections.Generic.IList<FileId> fileList = GetListOfFiles(_DestinationAddress, ACTION_ID);
             if (fileList != null)
             {
                 //Upload Fault .bin file to upload it
@@ -721,7 +712,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             System.Collections.Generic.IList<DeviceId> openSystem = this.OpenSystemForUpload(ACTION_ID);
             if (null != openSystem)
             {
-                var pm = ((DD.SysDev.Architecture.DeviceBrick)this.deviceToUpload).ParametersManager as Ps3ParametersManager.IPs3ParametersManagerPort;
+                var pm = this.deviceToUpload.ParametersManager as Ps3ParametersManager.IPs3ParametersManagerPort;
                 // Consistency stays disabled while the files are written one by one. It is
                 // re-enabled and the system closed after the loop, even when the loop breaks
                 // early or throws.

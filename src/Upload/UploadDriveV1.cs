@@ -285,7 +285,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             byte fwcfgVersion = GetLeastSignificantByte(productVersionCoupled);
 
             // take the most significant four bits from vspe 
-            byte t1 = (byte)((byte)(productVersion >> 4) & 0x0F);
+            byte t1 = (byte)((productVersion >> 4) & 0x0F);
             byte t2 = (byte)(productVersion & 0x0F);
 
             t1t2 = "V" + t1.ToString("X") + "." + t2.ToString("X") + "IEXX";
@@ -296,16 +296,12 @@ namespace Nano3DriveV1DeviceServices.Upload
 
         public byte GetLeastSignificantByte(ushort code)
         {
-            byte shiftedValue = (byte)(code & 0xFF);
-            return shiftedValue;
+            return (byte)(code & 0xFF);
         }
 
         public byte GetMostSignificantByte(ushort code)
         {
-            byte shiftedValue;
-            byte tmp = (byte)(code >> 8);
-            shiftedValue = (byte)(tmp & 0xFF);
-            return shiftedValue;
+            return (byte)(code >> 8);
         }
 
 
@@ -486,8 +482,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             const string protectionServiceId = "Nano3ProtectionUnlock";
             if (device.SynchronousServiceExists(protectionServiceId))
             {
-                object syncServiceResult = device.ExecuteSynchronousDeviceService(protectionServiceId, null);
-                result = (object[])syncServiceResult;
+                result = (object[])device.ExecuteSynchronousDeviceService(protectionServiceId, null);
             }
 
             // propagare the operation to the childrens while every unlock so far succeeded
@@ -522,8 +517,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         protected override bool TransfertDeviceConfiguration(object[] arguments)
         {
             bool upRes = false;
-            IList<FileId> fileIds = null;
-            fileIds = GetListOfFiles(_DestinationAddress, ACTION_ID);
+            IList<FileId> fileIds = GetListOfFiles(_DestinationAddress, ACTION_ID);
 
             if (fileIds != null)
             {
@@ -565,7 +559,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             var devIds = OpenSystemForUpload(ACTION_ID);
             if (devIds != null)
             {
-                var parMgr = ((DeviceBrick)deviceToUpload).ParametersManager as Ps3ParametersManager.IPs3ParametersManagerPort;
+                var parMgr = deviceToUpload.ParametersManager as Ps3ParametersManager.IPs3ParametersManagerPort;
 
                 // Consistency checks stay off while the file contents are replaced one by one.
                 // They are turned back on before the system is closed, whether or not every file
@@ -640,8 +634,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             //Function to get attribute value from parameter Manager
             IAttribute attribute = (IAttribute)systemDevice.ExtraDataParametersManager.GetElement(DOWNGRADEDCOMPATH);
 
-            bool attributeValue = attribute.AsBoolean();
-            return attributeValue;
+            return attribute.AsBoolean();
         }
 
         private string DowngradedMode()
@@ -649,17 +642,15 @@ namespace Nano3DriveV1DeviceServices.Upload
             //Function to get attribute value from parameter Manager
             IAttribute attribute = (IAttribute)systemDevice.ExtraDataParametersManager.GetElement(DOWNGRADEDMODEPATH);
 
-            string atttibuteValue = attribute.AsString();
-            return atttibuteValue;
+            return attribute.AsString();
         }
 
         private string CompatibilityMode()
         {
             //Function to get attribute value from parameter Manager
-            IAttribute atttibute = (IAttribute)systemDevice.ExtraDataParametersManager.GetElement(COMPATIBILITYMODEPATH);
+            IAttribute attribute = (IAttribute)systemDevice.ExtraDataParametersManager.GetElement(COMPATIBILITYMODEPATH);
 
-            string attributeValue = atttibute.AsString();
-            return attributeValue;
+            return attribute.AsString();
         }
 
         public int DisplayModalDialogBox(string panelId, params object[] userData)
