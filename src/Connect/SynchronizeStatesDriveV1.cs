@@ -443,8 +443,8 @@ bool IsLIActive(string parameter)
                     {
                         object[] availability = this.protocolsManager.ExecuteCommunicationService(
                                 "NonConsecutiveRead",
-                                (byte)1, //destination address
-                                (byte)0, //port ID
+                                UPDATE_READ_DESTINATION_ADDRESS,
+                                UPDATE_READ_PORT_ID,
                                 ACTION_ID, //Action Id
                                 addressList); // for ETA,ETI and HMIS
 
@@ -515,8 +515,8 @@ bool IsLIActive(string parameter)
 
                         object[] statusState = this.protocolsManager.ExecuteCommunicationService(
                                 UPDATE_STATUS_REQUEST_ID,
-                                (byte)1, //destination address
-                                (byte)0, //port ID
+                                UPDATE_READ_DESTINATION_ADDRESS,
+                                UPDATE_READ_PORT_ID,
                                 STATES_SYNCHRO_ACTION_ID,
                                 lockId);
 

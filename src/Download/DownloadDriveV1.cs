@@ -473,8 +473,8 @@ namespace Nano3DriveV1DeviceServices.Download
             if (retVal != null && retVal.Length > 0 && (bool)retVal[0])
             {
                 object[] res2 = protocolsManager.ExecuteCommunicationService(
-                    GET_OBJECT, new object[] { (byte)0x01, (byte)0x00,
-                    ACTION_ID, address, (byte)0x01 });
+                    GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID,
+                    ACTION_ID, address, NumberOfObjects });
 
                 // A valid reply has exactly two elements: a success flag and an object array whose
                 // element 1 holds the raw bytes.
@@ -665,11 +665,11 @@ namespace Nano3DriveV1DeviceServices.Download
             bool result = false;
 
             // Retrieve all the files to upload
-            IList<FileId> listOfFile = this.GetListOfFiles(1, ACTION_ID);
+            IList<FileId> listOfFile = this.GetListOfFiles(SYSTEM_DEVICE_ADD, ACTION_ID);
 
             if (listOfFile != null)
             {
-                result = this.DownloadFilesManager(listOfFile, 1);
+                result = this.DownloadFilesManager(listOfFile, SYSTEM_DEVICE_ADD);
             }
             else
             {

@@ -117,7 +117,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// instances.
         /// </summary>
         public BasicUploadDriveV1(DD.SysDev.Architecture.IDeviceBrick serviceOwner)
-            : base("UploadBasicDevice", serviceOwner)
+            : base(UPLOAD_DEVICE_SERVICE_ID, serviceOwner)
         {
             this.serviceId = UPLOAD_DEVICE_SERVICE_ID;
             this.currentDevice = serviceOwner;
@@ -319,7 +319,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             {
                 if ((bool)outArgs1[0])
                 {
-                    object[] retArgs = this.protocolsManager.ExecuteCommunicationService(GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID1, address, (byte)0x01 });
+                    object[] retArgs = this.protocolsManager.ExecuteCommunicationService(GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID1, address, _NbObject });
                     if (retArgs != null && retArgs.Length == 2)
                     {
                         if ((((bool)retArgs[0])) &&
@@ -503,8 +503,8 @@ namespace Nano3DriveV1DeviceServices.Upload
                         }
                         // Relock Protection
                         if (
-                            !currentUC.EndsWith("ConnectToDevice") &&
-                            !currentUC.EndsWith("CreateProjectOnlineAction")
+                            !currentUC.EndsWith(CONNECT_ACTION) &&
+                            !currentUC.EndsWith(CREATE_ONLINE_ACTION)
                             )
                         {
                             // Service ConnectToDevice must reconnect with access = 1, i.e. password OFF in this stage.
@@ -544,7 +544,7 @@ namespace Nano3DriveV1DeviceServices.Upload
                         // UserFactoryValue.
                         if (drvState == 10)
                         {
-                            this.modelCopier.AddAttributeToCopy("Value", _ATTRIBUTE_USERFSVALUE);
+                            this.modelCopier.AddAttributeToCopy(_ATTRIBUTE_VALUE, _ATTRIBUTE_USERFSVALUE);
                             var source = this.deviceModel.GetConfiguration(_DEVICE_CONFIG[1]);
                             var dest = this.deviceModel.GetConfiguration(_DEVICE_CONFIG[2]);
                             if ((source != null) && (dest != null))
@@ -554,7 +554,7 @@ namespace Nano3DriveV1DeviceServices.Upload
                         }
                         else
                         {
-                            this.modelCopier.AddAttributeToCopy("FactoryValue", "UserFactoryValue");
+                            this.modelCopier.AddAttributeToCopy(_ATTRIBUTE_DEFAULT_VALUE, _ATTRIBUTE_USERFSVALUE);
                             var source = this.deviceModel.GetConfiguration(_DEVICE_CONFIG[2]);
                             var dest = this.deviceModel.GetConfiguration(_DEVICE_CONFIG[2]);
                             if ((source != null) && (dest != null))
