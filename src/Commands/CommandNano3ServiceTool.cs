@@ -449,7 +449,7 @@ namespace Nano3DriveV1DeviceServices.Commands
         public bool HasLockId(SystemDeviceBrick systemDeviceBrick)
         {
             // A null device or a missing attribute counts as unlocked.
-            bool lockId = false;
+            bool hasLockId = false;
 
             if (systemDeviceBrick != null)
             {
@@ -458,15 +458,15 @@ namespace Nano3DriveV1DeviceServices.Commands
                 {
                     // The unboxing cast needs the attribute to hold a boxed ushort exactly; any
                     // other boxed type throws InvalidCastException.
-                    ushort commandmode = (ushort)attributeTemp.AsObject();
+                    ushort lockId = (ushort)attributeTemp.AsObject();
                     // Any non-zero lock id counts as locked; 0 means no lock is held.
-                    if (commandmode != 0)
+                    if (lockId != 0)
                     {
-                        lockId = true;
+                        hasLockId = true;
                     }
                 }
             }
-            return lockId;
+            return hasLockId;
         }
 
         /// <summary>

@@ -57,26 +57,26 @@ namespace Nano3DriveV1DeviceServices.Connect
 
 
             string connexionStatePath = "MDL#Environment|CFG#ApplicativeStates|PRM#ConnexionStatus|ATB#value";
-            string activatestatePath = "MDL#Environment|CFG#ATVCommandState|PRM#State_LocalForcingActive|ATB#command.state";
+            string localForcingActivePath = "MDL#Environment|CFG#ATVCommandState|PRM#State_LocalForcingActive|ATB#command.state";
 
             ParametersManager.Architecture.ParametersManagerBrick environmentModel = this.kernel.ElementsProvider.GetElement<ParametersManager.Architecture.ParametersManagerBrick>(environmentModelPath);
 
             // Neither attribute is checked for null; a missing parameter in the environment model
             // throws here, before the link is closed.
-            IAttribute attributeTemp = (IAttribute)environmentModel.GetElement(connexionStatePath);
-            IAttribute localforcattributeTemp = (IAttribute)environmentModel.GetElement(activatestatePath);
+            IAttribute connexionStateAttribute = (IAttribute)environmentModel.GetElement(connexionStatePath);
+            IAttribute localForcingAttribute = (IAttribute)environmentModel.GetElement(localForcingActivePath);
 
             // Local forcing is cleared before the connection state changes, so no forcing flag
             // stays set once the link is down.
-            if (localforcattributeTemp.AsBoolean())
+            if (localForcingAttribute.AsBoolean())
             {
-                localforcattributeTemp.ChangeFrom(this, false);
+                localForcingAttribute.ChangeFrom(this, false);
             }
 
             // The connection status goes to 3 for the whole disconnect sequence and back to 0 at
             // the end. Code that reads it therefore sees a transitional state while protections
             // are relocked and the link closes.
-            attributeTemp.ChangeFrom(this, 3u);
+            connexionStateAttribute.ChangeFrom(this, 3u);
 
             // Protections are relocked while the protocol link is still open, before Disconnect is
             // called.
@@ -124,11 +124,11 @@ namespace Nano3DriveV1DeviceServices.Connect
 
             // The cast uses "as", so a parameters manager of another type gives null and the next
             // line throws.
-            IPs3ParametersManagerPort castPort = this.currentDevice.ParametersManager as IPs3ParametersManagerPort;
-            castPort.UpdateReadOnlyPropertyOfParameters();
+            IPs3ParametersManagerPort ps3ParametersManager = this.currentDevice.ParametersManager as IPs3ParametersManagerPort;
+            ps3ParametersManager.UpdateReadOnlyPropertyOfParameters();
 
             // Changemodelvalue replace value  connexionState
-            attributeTemp.ChangeFrom(this, 0u);
+            connexionStateAttribute.ChangeFrom(this, 0u);
             
             // An empty array is always returned, whatever Disconnect answered.
             return new object[] { };

@@ -127,8 +127,8 @@ namespace Nano3DriveV1DeviceServices.Connect
         private readonly DD.SysDev.Architecture.DeviceBrick deviceBrick;
         private IPs3ParametersManagerPort ps3PmPort;
         private IAttribute localStopAttrib;
-        private IAttribute commandSateRunningAttrib;
-        private IAttribute commandSateIsActiveAttrib;
+        private IAttribute commandStateRunningAttrib;
+        private IAttribute commandStateIsActiveAttrib;
         private IAttribute serviceRunning;
         private IAttribute synchroServiceStarted;
         private IAttribute forcedLocalAttrib;
@@ -367,16 +367,16 @@ bool IsLIActive(string parameter)
                     this.synchroServiceStarted = environmentModel.GetConfiguration("ApplicativeStates").GetParameter("SynchroServiceStarted").GetAttribute("value");
                     IConfiguration atvCommandStateConfiguration = environmentModel.GetConfiguration("ATVCommandState");
                     this.localStopAttrib = atvCommandStateConfiguration.GetParameter("State_LocalStopActive").GetAttribute("command.state");
-                    this.commandSateRunningAttrib = atvCommandStateConfiguration.GetParameter("State_Running").GetAttribute("command.state");
+                    this.commandStateRunningAttrib = atvCommandStateConfiguration.GetParameter("State_Running").GetAttribute("command.state");
                     this.forcedLocalAttrib = atvCommandStateConfiguration.GetParameter("State_LocalForcingActive").GetAttribute("command.state");
                     this.operationEnabled = atvCommandStateConfiguration.GetParameter("State_RunCommandEnabled").GetAttribute("command.state");
-                    this.commandSateIsActiveAttrib = atvCommandStateConfiguration.GetParameter("State_IsConnected").GetAttribute("command.state");
+                    this.commandStateIsActiveAttrib = atvCommandStateConfiguration.GetParameter("State_IsConnected").GetAttribute("command.state");
 
-                    IConfiguration erverStatesConfiguration = environmentModel.GetConfiguration(DEVICE_STATES_CONFIG);
+                    IConfiguration deviceStatesConfiguration = environmentModel.GetConfiguration(DEVICE_STATES_CONFIG);
                     bool all = true;
                     foreach (string stateName in this.DEVICE_STATES)
                     {
-                        IParameter parameter = erverStatesConfiguration.GetParameter(stateName);
+                        IParameter parameter = deviceStatesConfiguration.GetParameter(stateName);
                         if (parameter != null)
                         {
                             IAttribute stateAttribute = parameter.GetAttribute("value");
@@ -441,30 +441,30 @@ bool IsLIActive(string parameter)
                 {
                     try
                     {
-                        object[] availability = this.protocolsManager.ExecuteCommunicationService(
+                        object[] readResult = this.protocolsManager.ExecuteCommunicationService(
                                 "NonConsecutiveRead",
                                 UPDATE_READ_DESTINATION_ADDRESS,
                                 UPDATE_READ_PORT_ID,
                                 ACTION_ID, //Action Id
                                 addressList); // for ETA,ETI and HMIS
 
-                        //Sample availability structure : { true , {{true out of multireadrequest, 170}} }
-                        if (availability != null && availability.Length == 2)
+                        //Sample read result structure : { true , {{true out of multireadrequest, 170}} }
+                        if (readResult != null && readResult.Length == 2)
                         {
-                            bool hasData = (bool) availability[0];
+                            bool hasData = (bool) readResult[0];
                             if (hasData)
                             {
-                                object[] returnValues = (object[]) availability[1];
+                                object[] returnValues = (object[]) readResult[1];
                                 for (int i = 0; i < returnValues.Length; i++)
                                 {
                                     
-                                    object[] condition = (object[])returnValues[i];
-                                    if (condition != null && condition.Length == 2)
+                                    object[] parameterResult = (object[])returnValues[i];
+                                    if (parameterResult != null && parameterResult.Length == 2)
                                     {
-                                        bool requestExecuted = (bool)condition[0];
+                                        bool requestExecuted = (bool)parameterResult[0];
                                         if (requestExecuted)
                                         {
-                                            ushort returnData = (ushort)condition[1];
+                                            ushort returnData = (ushort)parameterResult[1];
                                             // ChangeFrom is called with a ushort. HMIS arriving is
                                             // what marks the synchronization as started.
                                             parameters[i].GetAttribute("Value").ChangeFrom(this,returnData);
@@ -655,7 +655,7 @@ bool IsLIActive(string parameter)
             this.ChangeAttributeValue(IN_FAULT, status);
             mask <<= 1;
             // Reset is allowed only when bit 5 (fault) and bit 6 are both set.
-            bool status2 = status && this.GetBoolean(mask, newStatus);
+            bool resetAllowed = status && this.GetBoolean(mask, newStatus);
             if (resetAllowedAttribute == null)
             {
                 this.resetAllowedAttribute =
@@ -666,14 +666,14 @@ bool IsLIActive(string parameter)
             
             if (this.resetAllowedAttribute != null)
             {
-                this.resetAllowedAttribute.ChangeFrom(this, status2);
+                this.resetAllowedAttribute.ChangeFrom(this, resetAllowed);
             }
             
-            uint uintMask = 0x0060u;
+            uint faultDetailsMask = 0x0060u;
             // Bits 5 and 6 combined give a value from 0 to 3. Example: status 0x0040 gives (0x40 &
             // 0x60) >> 5 = 2.
-            uint faultDetailsAttributes = (uintMask & newStatus) >> 5;
-            this.ChangeAttributeValue(FAULT_DETAILS, faultDetailsAttributes);
+            uint faultDetails = (faultDetailsMask & newStatus) >> 5;
+            this.ChangeAttributeValue(FAULT_DETAILS, faultDetails);
             // The mask still points at bit 6 here; it is not shifted between the two uses.
             status = this.GetBoolean(mask, newStatus);
             this.ChangeAttributeValue(FAULT_RESET_ALLOWED, status);
@@ -682,14 +682,14 @@ bool IsLIActive(string parameter)
             //Header bit7
             status = this.GetBoolean(mask, newStatus);
             this.ChangeAttributeValue(DEVICE_CONTROLED_BY_ANOTHER_PS3, status);
-            // pc is true only when neither bit 7 nor bit 8 is set and bit 9 (local forced) is.
-            bool pc = !status;
+            // forcedLocal is true only when neither bit 7 nor bit 8 is set and bit 9 (local forced) is.
+            bool forcedLocal = !status;
 
             mask <<= 1;
             //Header bit8
             status = this.GetBoolean(mask, newStatus);
             this.ChangeAttributeValue(DEVICE_CONTROLED_BY_PS3, status);
-            pc = pc && !status;
+            forcedLocal = forcedLocal && !status;
 
             mask <<= 1;
             //Header bit9
@@ -697,19 +697,19 @@ bool IsLIActive(string parameter)
             this.ChangeAttributeValue(LOCAL_MODE_FORCED, status);
 
             mask <<= 1;
-            pc = pc && status;
+            forcedLocal = forcedLocal && status;
             // Forced-local can only be raised while the command panel is connected, but it is
             // cleared regardless.
-            if (pc)
+            if (forcedLocal)
             {
-                if (this.commandSateIsActiveAttrib.AsBoolean())
+                if (this.commandStateIsActiveAttrib.AsBoolean())
                 {
-                    this.forcedLocalAttrib.ChangeFrom(this, pc);
+                    this.forcedLocalAttrib.ChangeFrom(this, forcedLocal);
                 }
             }
             else
             {
-                this.forcedLocalAttrib.ChangeFrom(this, pc);
+                this.forcedLocalAttrib.ChangeFrom(this, forcedLocal);
             }
 
             bool readyForGatingRequest = this.GetBoolean(mask, newStatus);
@@ -733,10 +733,8 @@ bool IsLIActive(string parameter)
             bool disableService = status;
 
 
-            // The argument names are swapped, but the result is still etiValue & 0x1000. Despite
-            // the variable's name, this tests the ETI local-stop bit.
-            bool localStopFromEta = this.GetBoolean(this.etiValue, DRIVE_ETI_LOCAL_STOP_MASK);
-            disableService = disableService ? true : localStopFromEta;
+            bool localStopFromEti = this.GetBoolean(DRIVE_ETI_LOCAL_STOP_MASK, this.etiValue);
+            disableService = disableService ? true : localStopFromEti;
 
             // HMIS values 3 and 8 count as a local stop (freewheel and fast stop).
             bool localStopFromHmis = (this.hmisValue == DRIVE_HMIS_FREEWHEEL_STOP) || (this.hmisValue == DRIVE_HMIS_FAST_STOP);
@@ -746,7 +744,7 @@ bool IsLIActive(string parameter)
             FSTValue= ElementPath.GetAttribute(FST_VALUE, kernel).AsString();
             // A local stop from bit 13, ETI or HMIS is reported only while the running command is
             // active.
-            disableService = disableService && commandSateRunningAttrib.AsBoolean();
+            disableService = disableService && commandStateRunningAttrib.AsBoolean();
             localStopAttrib.ChangeFrom(this, disableService);
 
             mask <<= 1;

@@ -50,7 +50,7 @@ namespace Nano3DriveV1DeviceServices.Download
         private const string GET_OBJECT = "ReadIdentificationObject";
         private const byte SYSTEM_DEVICE_ADD = 1;
         private const byte PORT_ID = 0;
-        private const string ACTION_ID1 = "ReadObjectAction";
+        private const string READ_OBJECT_ACTION_ID = "ReadObjectAction";
 
         // public system mode Compatibility
         private const string _DRIVE_LESS_MODE = "DRIVE_LESS";
@@ -184,7 +184,7 @@ namespace Nano3DriveV1DeviceServices.Download
 
             /* Execution error */
             object[] operationResult = new object[] { false, null };
-            bool serviceOneIsSuccessfull = false;
+            bool protectionApplied = false;
 
             currentOperationLabelAttribute = systemDevice.ExtraDataParametersManager.GetAttribute(CURRENTOPERATION_LABEL) as StringAttribute;
             currentOperationLabelAttribute.ChangeFromString(this, Properties.Resources.DownloadingParameters);
@@ -236,10 +236,10 @@ namespace Nano3DriveV1DeviceServices.Download
                     {
                         // Protection is re-applied only after a successful transfer, so a failed
                         // transfer also forces the result to false below.
-                        serviceOneIsSuccessfull = nanoProtectiOfflineManager.ApplicationProtection((ushort)offlineResult[1]);
+                        protectionApplied = nanoProtectiOfflineManager.ApplicationProtection((ushort)offlineResult[1]);
                     }
 
-                    if (!serviceOneIsSuccessfull || !(bool)offlineResult[0])
+                    if (!protectionApplied || !(bool)offlineResult[0])
                     {
                         operationResult[0] = false;
                     }

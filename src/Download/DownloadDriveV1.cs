@@ -32,7 +32,7 @@ namespace Nano3DriveV1DeviceServices.Download
         private const string GET_OBJECT = "ReadIdentificationObject";
         private const byte SYSTEM_DEVICE_ADD = 0x01;
         private const byte PORT_ID = 0x0;
-        private const string ACTION_ID1 = "ReadObjectAction";
+        private const string READ_OBJECT_ACTION_ID = "ReadObjectAction";
 
         private const string _DRIVE_LESS_MODE = "DRIVE_LESS";
         private const string _DOWNLOAD_ONLY_MODE = "DOWNLOAD_ONLY";
@@ -390,11 +390,11 @@ namespace Nano3DriveV1DeviceServices.Download
         /// </returns>
         private bool DowngradedCom()
         {
-            IAttribute confirmDowngradeSoft = (IAttribute)
+            IAttribute downgradedComAttribute = (IAttribute)
                 systemDevice.ExtraDataParametersManager.
                 GetElement(DOWNGRADEDCOMPATH);
 
-            return confirmDowngradeSoft.AsBoolean();
+            return downgradedComAttribute.AsBoolean();
         }
         /// <summary>
         /// Get downgraded mode
@@ -404,11 +404,11 @@ namespace Nano3DriveV1DeviceServices.Download
         /// </returns>
         private string DowngradedMode()
         {
-            IAttribute confirmDowngradeSoft = (IAttribute)
+            IAttribute downgradedModeAttribute = (IAttribute)
                 systemDevice.ExtraDataParametersManager.GetElement
                 (DOWNGRADEDMODEPATH);
 
-            return confirmDowngradeSoft.AsString();
+            return downgradedModeAttribute.AsString();
         }
 
         /// <summary>
@@ -420,11 +420,11 @@ namespace Nano3DriveV1DeviceServices.Download
         private string CompatibilityMode()
         {
 
-            IAttribute confirmDowngradeSoft =
+            IAttribute compatibilityModeAttribute =
                 (IAttribute)systemDevice.ExtraDataParametersManager.GetElement(
                 COMPATIBILITYMODEPATH);
 
-            return confirmDowngradeSoft.AsString();
+            return compatibilityModeAttribute.AsString();
         }
 
         /// <summary>
@@ -452,11 +452,11 @@ namespace Nano3DriveV1DeviceServices.Download
         /// </returns>
         private string GetDTMFirmwareVersion()
         {
-            IAttribute confirmDowngradeSoft = (IAttribute)
+            IAttribute firmwareVersionAttribute = (IAttribute)
                 systemDevice.ParametersManager.GetElement(
                 firmwarePath);
 
-            return confirmDowngradeSoft.AsString();
+            return firmwareVersionAttribute.AsString();
         }
 
         /// <summary>
@@ -469,22 +469,22 @@ namespace Nano3DriveV1DeviceServices.Download
             ushort[] values = null;
 
             // Opens its own connection, and disconnects whatever the shape of the reply.
-            object[] retVal = protocolsManager.Connect();
-            if (retVal != null && retVal.Length > 0 && (bool)retVal[0])
+            object[] connectResult = protocolsManager.Connect();
+            if (connectResult != null && connectResult.Length > 0 && (bool)connectResult[0])
             {
-                object[] res2 = protocolsManager.ExecuteCommunicationService(
+                object[] readResult = protocolsManager.ExecuteCommunicationService(
                     GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID,
                     ACTION_ID, address, NumberOfObjects });
 
                 // A valid reply has exactly two elements: a success flag and an object array whose
                 // element 1 holds the raw bytes.
-                if (res2 != null && res2.Length == 2 && (bool)res2[0]
-                    && res2[1].GetType() == typeof(object[]))
+                if (readResult != null && readResult.Length == 2 && (bool)readResult[0]
+                    && readResult[1].GetType() == typeof(object[]))
                 {
                     try
                     {
-                        object[] convertedValue = (object[])res2[1];
-                        values = ByteToShort((byte[])convertedValue[1]);
+                        object[] readData = (object[])readResult[1];
+                        values = ByteToShort((byte[])readData[1]);
                     }
                     catch (Exception)
                     {
@@ -729,7 +729,7 @@ namespace Nano3DriveV1DeviceServices.Download
         private bool DownloadFiles(IList<FileId> fileIds, byte deviceAddress)
         {
             bool success = true;
-            bool success2;
+            bool fileSuccess;
 
             string downloadParameters = resources.GetString("DownloadParameters");
 
@@ -765,10 +765,10 @@ namespace Nano3DriveV1DeviceServices.Download
                     // A null content is skipped without failing and progress still advances.
                     if (fileContent != null)
                     {
-                        success2 = this.DownloadFile(deviceAddress, ACTION_ID,
+                        fileSuccess = this.DownloadFile(deviceAddress, ACTION_ID,
                             fileId, fileContent);
 
-                        if (!success2)
+                        if (!fileSuccess)
                         {
                             success = false;
                             break;
@@ -797,7 +797,7 @@ namespace Nano3DriveV1DeviceServices.Download
         public int DisplayModalDialogBox(string panelId, params Object[] userData)
         {
             // Return Value
-            int success = 0;
+            int dialogBoxButton = 0;
 
             IList<FunctionsManagerBrick> functionManagerBricks = this.kernel.
                 ElementsProvider.GetElements<FunctionsManagerBrick>();
@@ -817,10 +817,10 @@ namespace Nano3DriveV1DeviceServices.Download
                      functionResult = functionsManagerBrick.DisplayComplexDialogBox(panelId, userData);
                 }                
                 // The first element of the dialog result is expected to be an int.
-                success = (int)functionResult[0];
+                dialogBoxButton = (int)functionResult[0];
             }            
 
-            return success;
+            return dialogBoxButton;
         }
 
 

@@ -49,7 +49,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         private const byte PORT_ID = 0;
 
         // Modbus action name
-        private const string ACTION_ID1 = "ReadObjectAction";
+        private const string READ_OBJECT_ACTION_ID = "ReadObjectAction";
 
         private const string _DRIVE_LESS_MODE = "DRIVE_LESS";
         private const string _DOWNLOAD_ONLY_MODE = "DOWNLOAD_ONLY";
@@ -314,12 +314,12 @@ namespace Nano3DriveV1DeviceServices.Upload
         private ushort[] GetUShortValues(byte address)
         {
             ushort[] result = null;
-            object[] outArgs1 = this.protocolsManager.Connect();
-            if (outArgs1 != null && outArgs1.Length > 0)
+            object[] connectResult = this.protocolsManager.Connect();
+            if (connectResult != null && connectResult.Length > 0)
             {
-                if ((bool)outArgs1[0])
+                if ((bool)connectResult[0])
                 {
-                    object[] retArgs = this.protocolsManager.ExecuteCommunicationService(GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID1, address, _NbObject });
+                    object[] retArgs = this.protocolsManager.ExecuteCommunicationService(GET_OBJECT, new object[] { SYSTEM_DEVICE_ADD, PORT_ID, READ_OBJECT_ACTION_ID, address, _NbObject });
                     if (retArgs != null && retArgs.Length == 2)
                     {
                         if ((((bool)retArgs[0])) &&
@@ -375,10 +375,10 @@ namespace Nano3DriveV1DeviceServices.Upload
             byte leastSignificantByte = this.GetLeastSignificantByte(productVersionCoupled);
 
             // byte is a section of the constituents of the version. for example B is taken from V1.1IE0B
-            byte third = (byte)((mostSignificantByte >> 4) & 0xF);
-            byte fourth = (byte)(mostSignificantByte & 0xF);
+            byte majorVersion = (byte)((mostSignificantByte >> 4) & 0xF);
+            byte minorVersion = (byte)(mostSignificantByte & 0xF);
 
-            result = "V" + third.ToString("X") + "." + fourth.ToString("X") + "IEXX";
+            result = "V" + majorVersion.ToString("X") + "." + minorVersion.ToString("X") + "IEXX";
 
             return result;
         }
@@ -471,7 +471,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         private object[] LaunchUpload(object[] arguments, ParametersManagerBrick envPm)
         {
             object[] retArgs = null;
-            ushort drvState = 0;
+            ushort userType = 0;
             // The IOC connection is reset both before and after the transfer, so no state carries
             // over between uploads.
             this.iocConnection.Reset();
@@ -530,7 +530,7 @@ namespace Nano3DriveV1DeviceServices.Upload
                             if (retReadUserTypeArgs[1].GetType() == typeof(byte[]))
                             {
                                 var outArgs = (byte[])retReadUserTypeArgs[1];
-                                drvState = (ushort)this.ConvertToInt(outArgs);
+                                userType = (ushort)this.ConvertToInt(outArgs);
                             }
                         }
 
@@ -542,7 +542,7 @@ namespace Nano3DriveV1DeviceServices.Upload
                         // the RAM UserFactoryValue. For any other value, including the default of
                         // 0 when the read fails, RAM FactoryValue is copied onto its own
                         // UserFactoryValue.
-                        if (drvState == 10)
+                        if (userType == 10)
                         {
                             this.modelCopier.AddAttributeToCopy(_ATTRIBUTE_VALUE, _ATTRIBUTE_USERFSVALUE);
                             var source = this.deviceModel.GetConfiguration(_DEVICE_CONFIG[1]);
@@ -706,7 +706,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// <returns>true if all files were uploaded and stored in the model</returns>
         private bool UploadFiles(System.Collections.Generic.IList<FileId> fileIds, byte deviceAddress)
         {
-            string oIDialogTitle = this.resources.GetString("UploadingParameters");
+            string progressMessage = this.resources.GetString("UploadingParameters");
             bool result = true;
 
             System.Collections.Generic.IList<DeviceId> openSystem = this.OpenSystemForUpload(ACTION_ID);
@@ -727,7 +727,7 @@ namespace Nano3DriveV1DeviceServices.Upload
                     // each file stored, so a failed file is never counted.
                     if (fileMaxNumber > 0)
                     {
-                        this.NotifyProgress(oIDialogTitle, fileMaxNumber, 0);
+                        this.NotifyProgress(progressMessage, fileMaxNumber, 0);
                     }
 
                     foreach (FileId fileId in fileIds)
@@ -760,7 +760,7 @@ namespace Nano3DriveV1DeviceServices.Upload
                             result = false;
                             break;
                         }
-                        this.NotifyProgress(oIDialogTitle, fileMaxNumber, fileCount);
+                        this.NotifyProgress(progressMessage, fileMaxNumber, fileCount);
 
                         fileCount++;
                     }

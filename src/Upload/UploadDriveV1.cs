@@ -26,7 +26,7 @@ namespace Nano3DriveV1DeviceServices.Upload
         private const string GET_OBJECT = "ReadIdentificationObject";
         private const byte SYSTEM_DEVICE_ADD = 0x01;
         private const byte PORT_ID = 0x00;
-        private const string ACTION_ID1 = "ReadObjectAction";
+        private const string READ_OBJECT_ACTION_ID = "ReadObjectAction";
 
 
         private const string _DRIVE_LESS_MODE = "DRIVE_LESS";
@@ -241,7 +241,7 @@ namespace Nano3DriveV1DeviceServices.Upload
             // the shape of the read reply.
             if (connectResult != null && connectResult.Length > 0 && ((bool)connectResult[0]))
             {
-                object[] readIdentificationObjectResult = protocolsManager.ExecuteCommunicationService(GET_OBJECT, SYSTEM_DEVICE_ADD, PORT_ID, ACTION_ID1, address, _NbObject);
+                object[] readIdentificationObjectResult = protocolsManager.ExecuteCommunicationService(GET_OBJECT, SYSTEM_DEVICE_ADD, PORT_ID, READ_OBJECT_ACTION_ID, address, _NbObject);
                 if (readIdentificationObjectResult != null && readIdentificationObjectResult.Length == 2 && ((bool)readIdentificationObjectResult[0])
                     && readIdentificationObjectResult[1].GetType() == typeof(object[]))
                 {
@@ -279,18 +279,18 @@ namespace Nano3DriveV1DeviceServices.Upload
         /// </summary>
         public string FormatVersionToString(ushort productVersionCoupled)
         {
-            string t1t2;
+            string version;
 
             byte productVersion = GetMostSignificantByte(productVersionCoupled);
             byte fwcfgVersion = GetLeastSignificantByte(productVersionCoupled);
 
             // take the most significant four bits from vspe 
-            byte t1 = (byte)((productVersion >> 4) & 0x0F);
-            byte t2 = (byte)(productVersion & 0x0F);
+            byte majorVersion = (byte)((productVersion >> 4) & 0x0F);
+            byte minorVersion = (byte)(productVersion & 0x0F);
 
-            t1t2 = "V" + t1.ToString("X") + "." + t2.ToString("X") + "IEXX";
+            version = "V" + majorVersion.ToString("X") + "." + minorVersion.ToString("X") + "IEXX";
 
-            return t1t2;
+            return version;
         }
 
 
@@ -392,7 +392,7 @@ namespace Nano3DriveV1DeviceServices.Upload
                         // The configuration register is read after the relock and before the copy
                         // below, because its value picks which configuration feeds the user
                         // factory values.
-                        object[] Result3 = currentDevice.ProtocolsManager.ExecuteCommunicationService(_ReadObjectCommunicationServiceId,
+                        object[] userTypeReadResult = currentDevice.ProtocolsManager.ExecuteCommunicationService(_ReadObjectCommunicationServiceId,
                                                                                                       _CGTYParameterAddress,
                                                                                                       _NbObject,
                                                                                                       _TotalObjectsSize,
@@ -400,9 +400,9 @@ namespace Nano3DriveV1DeviceServices.Upload
                                                                                                       _PortId,
                                                                                                       ACTION_ID);
                         Disconnect();
-                        if (Result3 != null && Result3.Length > 1 && Result3[1].GetType() == typeof(byte[]))
+                        if (userTypeReadResult != null && userTypeReadResult.Length > 1 && userTypeReadResult[1].GetType() == typeof(byte[]))
                         {
-                            byte[] returnConfigValue = (byte[])Result3[1];
+                            byte[] returnConfigValue = (byte[])userTypeReadResult[1];
                             cgty = (ushort)ConvertToInt(returnConfigValue);
                         }
 
@@ -584,16 +584,16 @@ namespace Nano3DriveV1DeviceServices.Upload
                     // stored file. For example, with 4 files the steps go 0, 1, 2, 3, 4.
                     foreach (FileId fileId in fileIds)
                     {
-                        string sfileid = fileId.ToString();
-                        if (deviceModel.FileExists(sfileid, "V1"))
+                        string fileIdName = fileId.ToString();
+                        if (deviceModel.FileExists(fileIdName, "V1"))
                         {
                             byte[] fileContent = UploadFile(deviceAddress, fileId, ACTION_ID);
 
                             if (fileContent != null)
                             {
-                                bool Ok = deviceModel.SetFileContent(sfileid, "V1", fileContent);
+                                bool saved = deviceModel.SetFileContent(fileIdName, "V1", fileContent);
 
-                                if (!Ok)
+                                if (!saved)
                                 {
                                     success = false;
                                     break;
